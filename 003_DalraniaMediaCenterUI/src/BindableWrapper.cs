@@ -1,0 +1,27 @@
+using Microsoft.MediaCenter.UI;
+using Dalrania.Collections;
+using Dalrania.Logging;
+using Dalrania.MediaCenter;
+using Dalrania.MediaCenter.Hosting;
+using Dalrania.MediaCenter.Service.Remoting;
+using Dalrania.MediaCenter.Service.Remoting.Impl;
+using Dalrania.MediaCenter.Service.Remoting.Stubs;
+using NorreNo.Service.Remoting.Notifications;
+
+namespace Dalrania.MediaCenter.UI
+{
+  /// <summary>
+  /// Wraps one arbitrary value as a change-notifying property. Setting an equal value fires
+  /// nothing, and null, the default, is stored as undefined.
+  /// </summary>
+  public class BindableWrapper : VirtualModelItem
+  {
+    private static readonly PropertyKey<object> ValueKey = new PropertyKey<object>("Value");
+
+    public object Value
+    {
+      get { return BindableWrapper.ValueKey[this]; }
+      set { BindableWrapper.ValueKey[this] = value; }
+    }
+  }
+}

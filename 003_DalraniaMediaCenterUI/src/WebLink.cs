@@ -1,0 +1,53 @@
+using Microsoft.MediaCenter.UI;
+using Dalrania.Collections;
+using Dalrania.Logging;
+using Dalrania.MediaCenter;
+using Dalrania.MediaCenter.Hosting;
+using Dalrania.MediaCenter.Service.Remoting;
+using Dalrania.MediaCenter.Service.Remoting.Impl;
+using Dalrania.MediaCenter.Service.Remoting.Stubs;
+using NorreNo.Service.Remoting.Notifications;
+
+namespace Dalrania.MediaCenter.UI
+{
+	/// <summary>
+	/// A labelled command that opens Url in the host's extensibility web page.
+	/// </summary>
+	public class WebLink : VirtualCommand, ILabelled
+	{
+		private static readonly PropertyKey<string> UrlKey = new PropertyKey<string>("Url", "");
+
+		private static readonly PropertyKey<string> LabelKey = new PropertyKey<string>("Label", "");
+
+		/// <summary>
+		/// Both default to "", which PropertyKey stores as undefined.
+		/// </summary>
+		public WebLink() : this("", "") { }
+
+		public WebLink(string label, string url)
+		{
+			Label = label;
+			Url = url;
+		}
+
+    public string Url
+    {
+      get { return WebLink.UrlKey[this]; }
+      set { WebLink.UrlKey[this] = value; }
+    }
+
+    protected override void OnInvoked()
+    {
+      // Navigation is requested before base.OnInvoked, so Invoked handlers run after the page
+      // change has been asked for.
+      Microsoft.MediaCenter.Hosting.AddInHost.Current.MediaCenterEnvironment.NavigateToPage(Microsoft.MediaCenter.PageId.ExtensibilityUrl, this.Url);
+      base.OnInvoked();
+    }
+
+    public string Label
+    {
+      get { return WebLink.LabelKey[this]; }
+      set { WebLink.LabelKey[this] = value; }
+    }
+	}
+}

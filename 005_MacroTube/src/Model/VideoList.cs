@@ -1,0 +1,273 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Xml;
+using Dalrania;
+using Dalrania.MediaCenter.UI;
+using Microsoft.MediaCenter.UI;
+
+namespace MacroTube.Model {
+	/// <summary>
+	/// List of videos filled page by page on a worker thread; pages keep loading while the interest
+	/// index is within MinimumReadAhead of the downloaded count.
+	/// </summary>
+	public class VideoList : VirtualList<Video> {
+		private const int PageSize = 10;
+		private static readonly PropertyKey<int> CurrentIndexKey = new PropertyKey<int>("CurrentIndex", -1);
+		private static readonly PropertyKey<int> DownloadedCountKey = new PropertyKey<int>("DownloadedCount", 0);
+		private static readonly PropertyKey<int> DownloadingCountKey = new PropertyKey<int>("DownloadingCount", 0);
+		private static readonly PropertyKey<int> InterestIndexKey = new PropertyKey<int>("InterestIndex", -1);
+		private static readonly PropertyKey<bool> IsCompleteKey = new PropertyKey<bool>("IsComplete", false);
+		private static readonly PropertyKey<bool> IsDownloadingKey = new PropertyKey<bool>("IsDownloading", false);
+		private readonly UpdateVideosCallback _callback;
+		private VideoService _service;
+		private int _nextPage = 0;
+		private int _nextOffset = 0;
+		private int _minimumReadAhead = 50;
+		private bool _inRequest = false;
+		private Regex _parseDateElapsedHours = new Regex(@"([0-9]*) hour(?:s?) ago \+0000", RegexOptions.Compiled);
+		private Regex _parseDateYesterday = new Regex(@"Yesterday \+0000", RegexOptions.Compiled);
+
+		/// <summary>
+		/// The minimumReadAhead argument is not stored, so MinimumReadAhead stays at 50.
+		/// InterestIndex is still -1 here, so this call starts no download.
+		/// </summary>
+		internal VideoList(VideoService service, UpdateVideosCallback callback, int minimumReadAhead) {
+			_callback = callback;
+			_service = service;
+			FillReadAhead();
+		}
+
+		[MarkupVisible]
+		internal VideoList() {
+			_callback = null;
+			_service = null;
+		}
+
+		public Video Current {
+			get {
+				if (CurrentIndex >= 0 && CurrentIndex < Count) {
+					return this[CurrentIndex];
+				} else return null;
+			}
+		}
+
+		public int CurrentIndex {
+			get {
+				return CurrentIndexKey[this];
+			}
+			set {
+				CurrentIndexKey[this] = value;
+			}
+		}
+
+		public int DownloadedCount {
+			get {
+				return DownloadedCountKey[this];
+			}
+			private set {
+				DownloadedCountKey[this] = value;
+			}
+		}
+
+		private int DownloadingCount {
+			get {
+				return DownloadingCountKey[this];
+			}
+			set {
+				DownloadingCountKey[this] = value;
+			}
+		}
+
+		public int InterestIndex {
+			get {
+				return InterestIndexKey[this];
+			}
+			set {
+				InterestIndexKey[this] = value;
+			}
+		}
+
+		public bool IsComplete {
+			get {
+				return IsCompleteKey[this];
+			}
+			private set {
+				IsCompleteKey[this] = value;
+			}
+		}
+
+		public bool IsDownloading {
+			get {
+				return IsDownloadingKey[this];
+			}
+			private set {
+				IsDownloadingKey[this] = value;
+			}
+		}
+
+		private int NextOffset {
+			get {
+				return _nextOffset;
+			}
+		}
+
+		private int NextPage {
+			get {
+				return _nextPage;
+			}
+		}
+
+		public int MinimumReadAhead {
+			get {
+				return _minimumReadAhead;
+			}
+		}
+		
+		public VideoService Service {
+			get {
+				return _service;
+			}
+		}
+
+		private void FillReadAhead() {
+			// Only one page request runs at a time; the next page is chained from ProcessResults
+			// after the previous one finishes.
+			if (_inRequest || _callback == null) return;
+			// Example: InterestIndex 5, read-ahead 50, 40 downloaded: 55 > 40, so one more page of
+			// 10 is requested.
+			if (!IsComplete && InterestIndex != -1 && InterestIndex + MinimumReadAhead > DownloadedCount) {
+				_inRequest = true;
+				DownloadingCount += 1;
+				Experience.ExecuteOnWorkerThread(delegate() {
+					XmlDocument xml = _callback(_nextPage, _nextOffset, PageSize);
+					// A null result returns without clearing _inRequest or lowering
+					// DownloadingCount, so no further page is requested and IsDownloading stays
+					// true.
+					if (xml == null) return;
+					Experience.ExecuteOnApplicationThread(delegate() {
+						ProcessResults(xml);
+						DownloadingCount -= 1;
+					});
+				});
+			}
+		}
+		
+		protected override void OnPropertyChanged(string property) {
+			base.OnPropertyChanged(property);
+			switch (property) {
+			case "InterestIndex":
+				FillReadAhead();
+				break;
+			case "CurrentIndex":
+				FirePropertyChanged("Current");
+				// Moving the current item also moves the interest point, which can start
+				// read-ahead.
+				if (CurrentIndex != -1 && InterestIndex != CurrentIndex) InterestIndex = CurrentIndex;
+				break;
+			case "DownloadingCount":
+				IsDownloading = DownloadingCount != 0;
+				break;
+			}
+		}
+		
+		private DateTime ParseDate(string value, DateTime defaultValue) {
+			DateTime date = defaultValue;
+			try {
+				if (!DateTime.TryParse(value, out date)) {
+					if (_parseDateElapsedHours.IsMatch(value)) {
+						// Relative dates such as "3 hours ago +0000" are taken from the local
+						// clock; the captured number is the hour count.
+						date = DateTime.Now.AddHours(-int.Parse(_parseDateElapsedHours.Replace(value, @"$1")));
+					} else if (_parseDateYesterday.IsMatch(value)) {
+						date = DateTime.Now.AddDays(-1);
+						// "Yesterday" is truncated to midnight, since no time of day is given.
+						date = new DateTime(date.Year, date.Month, date.Day, 0, 0, 0);
+					} else {
+						Log.Emit(string.Format("Could not parse date: {0}", value));
+					}
+				}
+			} catch (Exception) {
+				Log.Emit("Could not parse date: {0}", value);
+			}
+			return date;
+		}
+		
+		private double ParseDouble(string value, double defaultValue) {
+			// TryParse writes 0 on failure, so an unparseable value gives 0, not defaultValue.
+			double.TryParse(value, out defaultValue);
+			return defaultValue;
+		}
+		
+		private float ParseFloat(string value, float defaultValue) {
+			float.TryParse(value, out defaultValue);
+			return defaultValue;
+		}
+		
+		private void ProcessResults(XmlDocument xml) {
+			int count = 0;
+			foreach (XmlNode itemNode in xml.DocumentElement.ChildNodes) {
+				if (itemNode.NodeType == XmlNodeType.Element && itemNode.Name == "item") {
+					// Counts every item element, including ones that are later skipped for having
+					// no video URL, so offsets follow the service's numbering.
+					DownloadedCount += 1;
+					count++;
+					++_nextOffset;
+					XmlElement e = itemNode as XmlElement;
+					Video video = new Video(Service);
+					video.Date = ParseDate(e.Attributes["date"].Value, DateTime.Now);
+					video.Description = e["description"].InnerText;
+					video.Duration = TimeSpan.FromSeconds(ParseDouble(e.Attributes["duration"].Value, 0.0));
+					video.Rating = ParseFloat(e.Attributes["rating"].Value, float.MinValue);
+					video.Title = e.Attributes["title"].Value;
+					if (e["thumbnails"] != null) {
+						string url = null;
+						int maxWidth = 0;
+						// Keeps the widest thumbnail; all three sizes share its URL. A missing or
+						// non-numeric width throws here.
+						foreach (XmlNode thumbnailNode in e["thumbnails"]) {
+							XmlElement t = thumbnailNode as XmlElement;
+							if (t != null) {
+								int width = int.Parse(t.Attributes["width"].Value);
+								if (width > maxWidth) {
+									maxWidth = width;
+									url = t.Attributes["url"].Value;
+								}
+							}
+						}
+						if (!string.IsNullOrEmpty(url)) {
+							video.SmallThumbnailUrl = url;
+							video.MediumThumbnailUrl = url;
+							video.LargeThumbnailUrl = url;
+						}
+					}
+					if (e["videos"] != null) {
+						foreach (XmlNode videoNode in e["videos"]) {
+							XmlElement v = videoNode as XmlElement;
+							if (v != null) {
+								// Only the first stream element is used.
+								video.VideoUrl = v.Attributes["url"].Value;
+								break;
+							}
+						}
+					}
+					// Adding is deferred to idle time, so Count and IsComplete may change after
+					// this loop has returned.
+					Experience.Current.ExecuteOnIdle(delegate() {
+						if (Count < int.MaxValue && !string.IsNullOrEmpty(video.VideoUrl)) {
+							Add(video);
+						} else {
+							// An item without a playable URL marks the whole list complete, which
+							// stops further page loads.
+							IsComplete = true;
+						}
+					});
+				}
+			}
+			_nextPage++;
+			// An empty page or a single-page service ends paging.
+			if (!IsComplete) IsComplete = count == 0 || !Service.IsMultiPage;
+			_inRequest = false;
+			FillReadAhead();
+		}
+	}
+}
