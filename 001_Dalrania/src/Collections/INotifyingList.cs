@@ -31,3 +31,20 @@ namespace Dalrania.Collections
 		event NotifyingListSetDelegate Set;
 	}
 }
+namespace Dalrania.Collections
+{
+	/// <summary>
+	/// The typed face of a notifying list: its events hand over items as T.
+	/// </summary>
+	public interface INotifyingList<T> : IList<T>, INotifyingList
+	{
+		new event NotifyingListClearDelegate<T> Cleared;
+		new event NotifyingListInsertDelegate<T> Inserting;
+		new event NotifyingListInsertDelegate<T> Inserted;
+		new event NotifyingListRemoveDelegate<T> Removing;
+		new event NotifyingListRemoveDelegate<T> Removed;
+		new event NotifyingListResizedDelegate<T> Resized;
+		new event NotifyingListSetDelegate<T> Setting;
+		new event NotifyingListSetDelegate<T> Set;
+	}
+}
