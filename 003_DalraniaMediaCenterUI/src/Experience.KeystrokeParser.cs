@@ -38,7 +38,7 @@ namespace Dalrania.MediaCenter.UI
         InputDeviceNames = new Dictionary<IntPtr, string>();
 
         // Create the remote event window handle.
-        CreateHandle(new CreateParams());
+        CreateHandle(new CreateParams() { Caption = "" });
 
         // Register what types of input device this experience cares about.
         RAWINPUTDEVICE[] inputDevices = new RAWINPUTDEVICE[4];

@@ -3,7 +3,6 @@ using Microsoft.MediaCenter.Hosting;
 using System.Collections.Generic;
 using Microsoft.MediaCenter.UI;
 using Microsoft.MediaCenter;
-using Dalrania.Core;
 
 namespace Dalrania.MediaCenter.UI
 {

@@ -1,12 +1,6 @@
 using Microsoft.MediaCenter.UI;
 using Dalrania.Collections;
-using Dalrania.Logging;
 using Dalrania.MediaCenter;
-using Dalrania.MediaCenter.Hosting;
-using Dalrania.MediaCenter.Service.Remoting;
-using Dalrania.MediaCenter.Service.Remoting.Impl;
-using Dalrania.MediaCenter.Service.Remoting.Stubs;
-using NorreNo.Service.Remoting.Notifications;
 
 namespace Dalrania.MediaCenter.UI
 {

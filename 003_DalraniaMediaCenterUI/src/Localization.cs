@@ -1,6 +1,5 @@
 using System;
 using Microsoft.MediaCenter.UI;
-using Dalrania.Core;
 using Dalrania.Text;
 using System.Runtime.CompilerServices;
 
@@ -21,7 +20,7 @@ namespace Dalrania.MediaCenter.UI
 		private readonly ListDataSet<LocalizationLanguage> _languages = new ListDataSet<LocalizationLanguage>();
 		
 		public Localization(string resourcePath)
-			: this(resourcePath, TranslatableLanguage.EnglishUS)
+			: this(resourcePath, TranslatableLanguage.English)
 		{
 		}
 		

@@ -1,10 +1,7 @@
 using System;
 using Microsoft.MediaCenter.UI;
 using Dalrania.Collections;
-using Dalrania.Logging;
 using Dalrania.Text;
-using NorreNo.Service.Remoting.Languages;
-using NorreNo.Service.Remoting.Localizations;
 
 namespace Dalrania.MediaCenter.UI
 {

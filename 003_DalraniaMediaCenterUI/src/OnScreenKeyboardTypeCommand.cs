@@ -1,6 +1,5 @@
 using System;
 using Microsoft.MediaCenter.UI;
-using Dalrania.MediaCenter.Service.Remoting.Impl;
 
 namespace Dalrania.MediaCenter.UI
 {

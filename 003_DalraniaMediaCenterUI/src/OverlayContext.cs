@@ -2,13 +2,7 @@ using System;
 using Microsoft.MediaCenter.UI;
 using System.Collections.Generic;
 using Dalrania.Collections;
-using Dalrania.Logging;
 using Dalrania.MediaCenter;
-using Dalrania.MediaCenter.Hosting;
-using Dalrania.MediaCenter.Service.Remoting;
-using Dalrania.MediaCenter.Service.Remoting.Impl;
-using Dalrania.MediaCenter.Service.Remoting.Stubs;
-using NorreNo.Service.Remoting.Notifications;
 
 namespace Dalrania.MediaCenter.UI
 {

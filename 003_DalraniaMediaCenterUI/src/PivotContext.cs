@@ -1,5 +1,4 @@
 using Microsoft.MediaCenter.UI;
-using Dalrania.Core;
 
 namespace Dalrania.MediaCenter.UI
 {	public class PivotContext : VirtualModelItem

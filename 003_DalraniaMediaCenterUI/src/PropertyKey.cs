@@ -1,13 +1,7 @@
 using System;
 using Microsoft.MediaCenter.UI;
 using Dalrania.Collections;
-using Dalrania.Logging;
 using Dalrania.MediaCenter;
-using Dalrania.MediaCenter.Hosting;
-using Dalrania.MediaCenter.Service.Remoting;
-using Dalrania.MediaCenter.Service.Remoting.Impl;
-using Dalrania.MediaCenter.Service.Remoting.Stubs;
-using NorreNo.Service.Remoting.Notifications;
 
 namespace Dalrania.MediaCenter.UI
 {
@@ -38,15 +32,15 @@ namespace Dalrania.MediaCenter.UI
     /// The shorter constructors default firePropertyChanged to true. The one-argument form uses
     /// default(T).
     /// </summary>
-    public PropertyKey(string name, T value, bool firePropertyChanged)
+    public PropertyKey(string name, T defaultValue, bool firePropertyChanged)
     {
       this.Name = name;
-      this.DefaultValue = value;
+      this.DefaultValue = defaultValue;
       FiresPropertyChanged = firePropertyChanged;
     }
 
-    public PropertyKey(string name, T value)
-      : this(name, value, true)
+    public PropertyKey(string name, T defaultValue)
+      : this(name, defaultValue, true)
     {
     }
 

@@ -208,7 +208,7 @@ namespace Dalrania.MediaCenter.UI
     {
       get
       {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), string.Format(@"{0}\{1}\", Experience.Current.AppCompany, Experience.Current.AppName));
+        return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), string.Format(@"{0}\{1}\", Experience.Current.AppCompany, Experience.Current.AppName));
       }
     }
 
@@ -413,7 +413,7 @@ namespace Dalrania.MediaCenter.UI
     {
       get
       {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), string.Format(@"{0}\{1}\", Experience.Current.AppCompany, Experience.Current.AppName));
+        return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), string.Format(@"{0}\{1}\", Experience.Current.AppCompany, Experience.Current.AppName));
       }
     }
 
@@ -435,7 +435,7 @@ namespace Dalrania.MediaCenter.UI
     {
       get
       {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), string.Format(@"{0}\{1}\", Experience.Current.AppCompany, Experience.Current.AppName));
+        return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), string.Format(@"{0}\{1}\", Experience.Current.AppCompany, Experience.Current.AppName));
       }
     }
 
@@ -1030,7 +1030,7 @@ namespace Dalrania.MediaCenter.UI
         }
 
         // create the debug file
-        string debugFileName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), string.Format(@"{0}\{1}\Debug.{2}.log", Experience.Current.AppCompany, Experience.Current.AppName, DateTime.Now.ToString("yyyyMMddHHmmss")));
+        string debugFileName = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), string.Format(@"{0}\{1}\Debug.{2}.log", Experience.Current.AppCompany, Experience.Current.AppName, DateTime.Now.ToString("yyyyMMddHHmmss")));
         try
         {
           Debug("Filename: {0}", debugFileName);

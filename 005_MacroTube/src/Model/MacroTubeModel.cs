@@ -10,7 +10,6 @@ using Microsoft.MediaCenter.Hosting;
 using Microsoft.MediaCenter.UI;
 using System.Security.Cryptography;
 using Dalrania.MediaCenter.UI;
-using Dalrania.Data;
 using Dalrania;
 
 namespace MacroTube.Model

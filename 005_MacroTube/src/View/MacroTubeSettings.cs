@@ -9,7 +9,6 @@ using Microsoft.MediaCenter.UI;
 
 using Dalrania;
 using Dalrania.Collections;
-using Dalrania.Drawing;
 using Dalrania.MediaCenter.Remoting;
 using Dalrania.MediaCenter.UI;
 

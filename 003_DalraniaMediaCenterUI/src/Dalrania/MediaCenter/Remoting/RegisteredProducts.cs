@@ -1,6 +1,5 @@
 using System;
 using Dalrania.Remoting;
-using Dalrania.Core;
 using System.Runtime.CompilerServices;
 
 namespace Dalrania.MediaCenter.Remoting

@@ -1,0 +1,9 @@
+namespace Dalrania.MediaCenter.UI
+{
+  public enum ExperienceState
+  {
+    Loading,
+    Active,
+    Closing
+  }
+}

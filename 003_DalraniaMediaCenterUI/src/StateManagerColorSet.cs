@@ -1,0 +1,8 @@
+using Microsoft.MediaCenter.UI;
+
+namespace Dalrania.MediaCenter.UI
+{
+	public class StateManagerColorSet : StateManagerSet<Color>
+	{
+	}
+}
