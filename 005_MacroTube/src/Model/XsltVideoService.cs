@@ -153,7 +153,21 @@ namespace MacroTube.Model
 
         protected override XmlDocument GetSearchResults(string query, VideoServiceSortOrder sortOrder, int page, int offset, int count)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return GetCategoryResults(new VideoServiceCategory(query, query, true), sortOrder, page, offset, count);
+        }
+
+        public override VideoList Search(string query)
+        {
+            VideoServiceSortOrder sortOrder = DefaultSortOrder;
+            foreach (VideoServiceSortOrder candidate in SortOrders)
+            {
+                if (candidate.IsSearchSortOrder)
+                {
+                    sortOrder = candidate;
+                    break;
+                }
+            }
+            return new VideoList(this, (page, offset, count) => GetSearchResults(query, sortOrder, page, offset, count), 20);
         }
 
         protected internal override void Initialize()
@@ -161,12 +175,12 @@ namespace MacroTube.Model
             // Load Definition
             Definition.Load(DefinitionUrl);
 
-            ID = System.IO.Path.GetFileNameWithoutExtension(DefinitionUrl);
+            SetID(System.IO.Path.GetFileNameWithoutExtension(DefinitionUrl));
 
             // Check for enabled flag
             if (Definition.DocumentElement.HasAttribute("Enabled"))
             {
-                Enabled = Boolean.Parse(Definition.DocumentElement.Attributes["Enabled"].Value);
+                SetEnabled(Boolean.Parse(Definition.DocumentElement.Attributes["Enabled"].Value));
             }
 
             // Check for optional properties
@@ -190,7 +204,7 @@ namespace MacroTube.Model
             // Read Image
             if (Definition.DocumentElement.HasAttribute("Image"))
             {
-                ImageUrl = Model.GetDevelopmentUrl(Definition.DocumentElement.Attributes["Image"].Value);
+                SetImageUrl(Model.GetDevelopmentUrl(Definition.DocumentElement.Attributes["Image"].Value));
             }
 
             // Read Multipage
@@ -200,7 +214,7 @@ namespace MacroTube.Model
             }
 
             // Read Name
-            Name = Definition.DocumentElement.Attributes["Name"].Value;
+            SetName(Definition.DocumentElement.Attributes["Name"].Value);
 
             // Check for search url
             if (Definition.DocumentElement.HasAttribute("SearchUrl"))
@@ -211,13 +225,13 @@ namespace MacroTube.Model
             // Read Update Url
             if (Definition.DocumentElement.HasAttribute("UpdateUrl"))
             {
-                this.UpdateUrl = new Uri(Model.GetDevelopmentUrl(Definition.DocumentElement.Attributes["UpdateUrl"].Value));
+                SetUpdateUrl(new Uri(Model.GetDevelopmentUrl(Definition.DocumentElement.Attributes["UpdateUrl"].Value)));
             }
 
             // Read Version
             if (Definition.DocumentElement.HasAttribute("Version"))
             {
-                Version = new Version(Definition.DocumentElement.Attributes["Version"].Value);
+                SetVersion(new Version(Definition.DocumentElement.Attributes["Version"].Value));
             }
                         
             // Read Categories
@@ -297,7 +311,7 @@ namespace MacroTube.Model
                             compilerParams.ReferencedAssemblies.Add("System.Web.dll");
                             compilerParams.ReferencedAssemblies.Add("Microsoft.JScript.dll");
                             compilerParams.ReferencedAssemblies.Add("Microsoft.Vsa.dll");
-                            compilerParams.ReferencedAssemblies.Add(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.Substring(8));
+                            compilerParams.ReferencedAssemblies.Add(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
                             compilerParams.GenerateInMemory = true;
                             System.CodeDom.Compiler.CompilerResults r = compiler.CompileAssemblyFromSource(compilerParams, source);

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.MediaCenter.UI;
-using System.Drawing;
 using Dalrania.MediaCenter.UI;
 using System.Reflection;
 using Dalrania.MediaCenter;
