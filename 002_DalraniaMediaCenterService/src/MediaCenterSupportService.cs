@@ -7,7 +7,6 @@ using System.Text;
 
 using Dalrania.Collections;
 using Dalrania.MediaCenter.Service;
-using Dalrania.Windows.Installer;
 using Microsoft.Win32;
 
 namespace Dalrania.MediaCenter.Service {
@@ -204,7 +203,7 @@ namespace Dalrania.MediaCenter.Service {
                 serverProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
                 System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider clientProvider = new System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider();
                 System.Runtime.Remoting.Channels.Ipc.IpcChannel channel = new System.Runtime.Remoting.Channels.Ipc.IpcChannel(properties, clientProvider, serverProvider);
-                System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, true);
+                System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, false);
                 Log("Remoting server started...");                
             } catch (Exception exception) {
                 Log("Error starting remoting server", exception);

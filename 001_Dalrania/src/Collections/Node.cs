@@ -37,8 +37,11 @@ namespace Dalrania.Collections
         /// </summary>
         public NodeAttributes Attributes
         { get { return _attributes; } }
+        /// <summary>
+        /// A node that does not exist has no attributes and no children.
+        /// </summary>
         public bool HasAttribute(string name)
-        { return IndexOf(GetAttributeNames(), name) >= 0; }
+        { return Exists && IndexOf(GetAttributeNames(), name) >= 0; }
         public Coercible GetAttribute(string name)
         { return new Coercible(InnerGetAttribute(name)); }
         /// <summary>
@@ -64,7 +67,7 @@ namespace Dalrania.Collections
         }
 
         public bool HasChild(string name)
-        { return IndexOf(GetChildNames(), name) >= 0; }
+        { return Exists && IndexOf(GetChildNames(), name) >= 0; }
         /// <summary>
         /// The named child; one that does not exist yet is added.
         /// </summary>
