@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Dalrania.MediaCenter.Remoting;
 using Dalrania.MediaCenter.Service;
+using Dalrania.Stubs;
 using Xunit;
 
 namespace Dalrania.Tests
@@ -29,7 +30,7 @@ namespace Dalrania.Tests
         {
             ServiceHost.Ensure();
             Guid upgradeCode = Guid.NewGuid();
-            InstallerTests.RecordInstalled(upgradeCode, Guid.NewGuid(), "Installed Product", "2.0.0");
+            Setup.RecordInstalled(upgradeCode, Guid.NewGuid(), "Installed Product", "2.0.0");
             Assert.True(RegisteredProducts.IsServiceAvailable);
             Assert.True(RegisteredProducts.IsProductInstalled(upgradeCode));
             Assert.False(RegisteredProducts.IsProductInstalled(Guid.NewGuid()));

@@ -1,91 +1,52 @@
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Dalrania.MediaCenter.UI;
-using Microsoft.MediaCenter.Hosting;
+using Dalrania.Stubs;
+using MacroTube.View;
 using Microsoft.MediaCenter.UI;
-using Microsoft.Win32;
 
 namespace Dalrania.Tests
 {
     /// <summary>
-    /// The one experience a process may hold, launched on the host stand-in's application thread
-    /// as Media Center launches an add-in, after setup's registry values are written.
+    /// MacroTube installed by the setup stand-in and started in this process through the host
+    /// stand-in, as Media Center starts it from the start menu. A process holds one experience.
     /// </summary>
-    public class TestExperience : Experience
-    {
-        protected override string AppCompany { get { return "DalraniaTests"; } }
-        protected override Guid AppID { get { return new Guid("5b1f3c0e-7a0c-4d5e-9a55-0c5e2b7d9f11"); } }
-        protected override string AppName { get { return "Framework"; } }
-        protected override Version AppVersion { get { return new Version(1, 2, 3, 0); } }
-        protected override bool UseAutomaticUpdateService { get { return false; } }
-    }
-
     public static class UIHost
     {
-        public static readonly TestExperience Experience;
+        public static readonly string Folder = Path.GetDirectoryName(typeof(UIHost).Assembly.Location);
+        public static readonly string SharedData = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Dalrania", "MacroTube");
+        public static readonly MacroTubeExperience Experience;
 
         static UIHost()
         {
-            Sandbox.Ensure();
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\DalraniaTests\Framework"))
-            {
-                key.SetValue("InstallPath", Sandbox.NewFolder());
-                key.SetValue("IsDevelopmentEnvironment", 0, RegistryValueKind.DWord);
-            }
-            TestExperience launched = AppThread.Run(() =>
-            {
-                TestExperience experience = new TestExperience();
-                ((IAddInModule)experience).Initialize(new Dictionary<string, object>(), new Dictionary<string, object>());
-                ((IAddInEntryPoint)experience).Launch(new AddInHost(new Dictionary<string, object>()));
-                return experience;
-            });
-            AppThread.WaitFor(() => launched.State == ExperienceState.Active && !AppThread.IsBusy(launched));
+            Install();
+            MacroTubeExperience launched = (MacroTubeExperience)MediaCenterHost.Start(Path.Combine(Folder, "MacroTube.dll"), typeof(MacroTubeExperience).FullName, null);
+            DateTime end = DateTime.UtcNow.AddSeconds(30);
+            while (!MediaCenterHost.OnApplicationThread(() => launched.State == ExperienceState.Active && !(bool)MediaCenterHost.Read("Busy")) && DateTime.UtcNow < end)
+                Thread.Sleep(20);
             Experience = launched;
         }
 
-        public static bool IsBusy
+        /// <summary>Runs setup into the sandbox registry, over fresh shared data.</summary>
+        public static void Install()
         {
-            get { return AppThread.IsBusy(Experience); }
-        }
-
-        public static T Run<T>(Func<T> function) { return AppThread.Run(function); }
-        public static void Run(Action action) { AppThread.Run(action); }
-        public static void WaitFor(Func<bool> condition) { AppThread.WaitFor(condition); }
-    }
-
-    /// <summary>Runs work on the host stand-in's application thread, which the tests start.</summary>
-    public static class AppThread
-    {
-        static AppThread()
-        {
-            new Thread(Application.Run) { IsBackground = true }.Start();
+            Sandbox.Ensure();
+            if (Directory.Exists(SharedData)) Directory.Delete(SharedData, true);
+            Setup.Install(Folder, Folder);
         }
 
         /// <summary>Experience.Busy, which only markup reaches.</summary>
-        public static bool IsBusy(Experience experience)
+        public static bool IsBusy
         {
-            return (bool)typeof(Experience).GetProperty("Busy", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(experience, null);
+            get { return (bool)MediaCenterHost.Read("Busy"); }
         }
 
         /// <summary>Runs the function on the application thread and returns its result.</summary>
         public static T Run<T>(Func<T> function)
         {
-            T result = default(T);
-            Exception error = null;
-            using (ManualResetEvent done = new ManualResetEvent(false))
-            {
-                Application.DeferredInvoke(delegate
-                {
-                    try { result = function(); }
-                    catch (Exception x) { error = x; }
-                    done.Set();
-                }, TimeSpan.Zero);
-                if (!done.WaitOne(TimeSpan.FromSeconds(30))) throw new TimeoutException();
-            }
-            if (error != null) throw new Exception("On the application thread", error);
-            return result;
+            return MediaCenterHost.OnApplicationThread(function);
         }
 
         public static void Run(Action action)
@@ -100,6 +61,30 @@ namespace Dalrania.Tests
             {
                 if (DateTime.UtcNow > end) throw new TimeoutException();
                 Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Runs the host stand-in program on an entry point, with these commands on its standard
+        /// input, and returns what it printed.
+        /// </summary>
+        public static string RunHost(string className, string context, string commands)
+        {
+            Sandbox.Ensure();
+            ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} {3}",
+                Path.Combine(Folder, "MediaCenterHost.exe"), Path.Combine(Folder, "MacroTube.dll"), className, context == null ? "" : "\"" + context + "\""))
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            };
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.Write(commands);
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                if (!process.WaitForExit(60000)) process.Kill();
+                return output;
             }
         }
     }

@@ -1,48 +1,20 @@
 using System;
 using Dalrania.Windows;
 using Microsoft.Win32;
+using Dalrania.Stubs;
 using Xunit;
 
 namespace Dalrania.Tests
 {
     public class InstallerTests
     {
-        /// <summary>Records an installed product as Windows Installer does.</summary>
-        public static void RecordInstalled(Guid upgradeCode, Guid productCode, string name, string version)
-        {
-            Sandbox.Ensure();
-            string packedUpgrade = PackedGuid(upgradeCode);
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Classes\Installer\UpgradeCodes\" + packedUpgrade))
-                key.SetValue(PackedGuid(productCode), "");
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + productCode.ToString("B").ToUpperInvariant()))
-            {
-                key.SetValue("DisplayName", name);
-                key.SetValue("DisplayVersion", version);
-            }
-        }
-
-        private static string PackedGuid(Guid guid)
-        {
-            string n = guid.ToString("N").ToUpperInvariant();
-            string result = Reverse(n.Substring(0, 8)) + Reverse(n.Substring(8, 4)) + Reverse(n.Substring(12, 4));
-            for (int i = 16; i < 32; i += 2)
-                result += n[i + 1].ToString() + n[i];
-            return result;
-        }
-
-        private static string Reverse(string text)
-        {
-            char[] chars = text.ToCharArray();
-            Array.Reverse(chars);
-            return new string(chars);
-        }
-
         [Fact]
         public void FindsTheNewestInstalledProductOfAnUpgradeCode()
         {
+            Sandbox.Ensure();
             Guid upgradeCode = Guid.NewGuid(), older = Guid.NewGuid(), newer = Guid.NewGuid();
-            RecordInstalled(upgradeCode, older, "Product", "1.0.0");
-            RecordInstalled(upgradeCode, newer, "Product", "1.2.0");
+            Setup.RecordInstalled(upgradeCode, older, "Product", "1.0.0");
+            Setup.RecordInstalled(upgradeCode, newer, "Product", "1.2.0");
             InstalledProduct product = InstalledProduct.FromUpgradeCode(upgradeCode);
             Assert.Equal(newer, product.ProductCode);
             Assert.Equal("Product", product.ProductName);

@@ -1,0 +1,159 @@
+// Stand-in for Windows Media Center's part in starting an add-in: it loads the add-in assembly,
+// creates the entry point class, calls IAddInModule.Initialize and IAddInEntryPoint.Launch, and
+// runs the application thread until the experience closes. Nothing is rendered; the page session
+// and the host print what would be shown.
+// Usage: MediaCenterHost.exe <add-in assembly> <entry point class> [<context>]
+// While it runs, each line on standard input does what a person or the markup would:
+//   back              the Back button (the page's markup calls Experience.History.Back)
+//   dialog <result>   the button the next dialog is answered with (a DialogResult name or number)
+//   keyboard <text>   the text typed on the next on-screen keyboard
+//   install <bool>    whether the next application install succeeds
+//   print <path>      shows a value the markup binds, a property path from the experience
+//   wait <path> <v>   waits until that value reads v
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using Microsoft.MediaCenter;
+using Microsoft.MediaCenter.Hosting;
+using Microsoft.MediaCenter.UI;
+
+namespace Dalrania.Stubs
+{
+    public static class MediaCenterHost
+    {
+        public static object EntryPoint { get; private set; }
+
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("usage: MediaCenterHost.exe <add-in assembly> <entry point class> [<context>]");
+                return 2;
+            }
+            Application.DeferredInvoke(delegate
+            {
+                Launch(args[0], args[1], args.Length > 2 ? args[2] : null);
+                new Thread(ReadCommands) { IsBackground = true }.Start();
+            }, TimeSpan.Zero);
+            Application.Run();
+            Console.WriteLine("EXIT");
+            return 0;
+        }
+
+        /// <summary>Starts an entry point on an application thread of its own, for callers in this process.</summary>
+        public static object Start(string assemblyPath, string className, string context)
+        {
+            new Thread(Application.Run) { IsBackground = true }.Start();
+            return OnApplicationThread(() => Launch(assemblyPath, className, context));
+        }
+
+        private static object Launch(string assemblyPath, string className, string context)
+        {
+            Dictionary<string, object> entryPointInfo = new Dictionary<string, object>();
+            if (context != null) entryPointInfo["Context"] = context;
+            object entryPoint = Assembly.LoadFrom(assemblyPath).CreateInstance(className, false);
+            EntryPoint = entryPoint;
+            AddInHost host = new AddInHost(entryPointInfo);
+            ((IAddInModule)entryPoint).Initialize(new Dictionary<string, object>(), entryPointInfo);
+            ((IAddInEntryPoint)entryPoint).Launch(host);
+            Console.WriteLine("LAUNCHED: " + className + (context == null ? "" : " " + context));
+            return entryPoint;
+        }
+
+        public static T OnApplicationThread<T>(Func<T> function)
+        {
+            T result = default(T);
+            Exception error = null;
+            using (ManualResetEvent done = new ManualResetEvent(false))
+            {
+                Application.DeferredInvoke(delegate
+                {
+                    try { result = function(); }
+                    catch (Exception x) { error = x; }
+                    done.Set();
+                }, TimeSpan.Zero);
+                done.WaitOne();
+            }
+            if (error != null) throw new TargetInvocationException(error);
+            return result;
+        }
+
+        /// <summary>Reads a property path from the entry point, reaching members markup may reach.</summary>
+        public static object Read(string path)
+        {
+            object value = EntryPoint;
+            foreach (string name in path.Split('.'))
+            {
+                if (value == null) return null;
+                PropertyInfo property = null;
+                for (Type type = value.GetType(); property == null && type != null; type = type.BaseType)
+                    property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (property == null) throw new ArgumentException("No property " + name + " on " + value.GetType().Name);
+                value = property.GetValue(value, null);
+            }
+            return value;
+        }
+
+        public static string Show(object value)
+        {
+            if (value is string || !(value is IEnumerable)) return value == null ? "null" : value.ToString();
+            List<string> items = new List<string>();
+            foreach (object item in (IEnumerable)value)
+            {
+                PropertyInfo name = item == null ? null : item.GetType().GetProperty("Name") ?? item.GetType().GetProperty("Description");
+                items.Add(name == null ? Convert.ToString(item) : Convert.ToString(name.GetValue(item, null)));
+            }
+            return "[" + string.Join(", ", items.ToArray()) + "]";
+        }
+
+        private static void ReadCommands()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(new[] { ' ' }, 2);
+                string argument = words.Length > 1 ? words[1] : "";
+                try
+                {
+                    MediaCenterEnvironment environment = AddInHost.Current.MediaCenterEnvironment;
+                    switch (words[0])
+                    {
+                        case "back":
+                            OnApplicationThread(() => { object history = Read("History"); return history.GetType().GetMethod("Back").Invoke(history, null); });
+                            break;
+                        case "dialog":
+                            lock (environment.DialogAnswers) environment.DialogAnswers.Enqueue((DialogResult)Enum.Parse(typeof(DialogResult), argument, true));
+                            break;
+                        case "keyboard":
+                            lock (environment.KeyboardAnswers) environment.KeyboardAnswers.Enqueue(argument);
+                            break;
+                        case "install":
+                            AddInHost.Current.ApplicationContext.InstallAnswers.Enqueue(bool.Parse(argument));
+                            break;
+                        case "print":
+                            Console.WriteLine(argument + " = " + OnApplicationThread(() => Show(Read(argument))));
+                            break;
+                        case "wait":
+                            string[] parts = argument.Split(new[] { ' ' }, 2);
+                            DateTime end = DateTime.UtcNow.AddSeconds(60);
+                            while (OnApplicationThread(() => Show(Read(parts[0]))) != parts[1] && DateTime.UtcNow < end)
+                                Thread.Sleep(50);
+                            Console.WriteLine(parts[0] + " = " + OnApplicationThread(() => Show(Read(parts[0]))));
+                            break;
+                        case "":
+                            break;
+                        default:
+                            Console.WriteLine("unknown command: " + words[0]);
+                            break;
+                    }
+                }
+                catch (Exception x)
+                {
+                    Console.WriteLine("ERROR: " + (x.InnerException ?? x).Message);
+                }
+            }
+        }
+    }
+}
