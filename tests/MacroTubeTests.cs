@@ -29,12 +29,12 @@ namespace Dalrania.Tests
             UIHost.Run(() =>
             {
                 string folder = Sandbox.NewFolder();
-                File.WriteAllText(Path.Combine(folder, "sampletube.xml"), Definition);
+                File.WriteAllText(Path.Combine(folder, "definitiontest.xml"), Definition);
                 File.WriteAllText(Path.Combine(folder, "disabled.xml"), "<VideoService Name='Off' Enabled='false' />");
                 MacroTubeModel model = MacroTubeModel.Current;
                 model.Initialize(folder);
 
-                VideoService service = model.VideoServices.Cast<VideoService>().Single(item => item.ID == "sampletube");
+                VideoService service = model.VideoServices.Cast<VideoService>().Single(item => item.ID == "definitiontest");
                 Assert.DoesNotContain(model.VideoServices.Cast<VideoService>(), item => item.ID == "disabled");
                 Assert.Equal("Sample Tube", service.Name);
                 Assert.Equal("Videos for tests", service.Description);
@@ -42,6 +42,7 @@ namespace Dalrania.Tests
                 Assert.Equal(new[] { "recent:Most Recent", "music:Music" }, service.Categories.Cast<VideoServiceCategory>().Select(c => c.ID + ":" + c.Description).ToArray());
                 Assert.Equal(new[] { "date", "relevance" }, service.SortOrders.Cast<VideoServiceSortOrder>().Select(s => s.ID).ToArray());
                 Assert.Equal("date", service.DefaultSortOrder.ID);
+                model.VideoServices.Remove(service);
             });
         }
     }

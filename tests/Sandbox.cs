@@ -1,28 +1,80 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 
 namespace Dalrania.Tests
 {
     /// <summary>
-    /// Points Mono's registry and the home folder at a temporary folder before a test touches
-    /// either; call Sandbox.Ensure() first.
+    /// Points Mono's registry and the home folder at a temporary folder, and the web proxy at the
+    /// web stand-in, before a test touches any of them; call Sandbox.Ensure() first.
     /// </summary>
     public static class Sandbox
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "dalrania-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string RepositoryRoot = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Sandbox).Assembly.Location), "..", "..", "..", ".."));
+        public static readonly string WebData = Path.Combine(Root, "web");
+        private static readonly StringBuilder _webLog = new StringBuilder();
+        private static Process _web;
+
         static Sandbox()
         {
             Directory.CreateDirectory(Root);
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
-            Environment.SetEnvironmentVariable("HOME", Root);
+            System.Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            System.Environment.SetEnvironmentVariable("HOME", Root);
+            CopyFolder(Path.Combine(RepositoryRoot, "stubs", "WebServer", "data"), WebData);
+            StartWeb();
         }
+
         public static string Ensure()
         { return Root; }
+
         public static string NewFolder()
         {
             string folder = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        /// <summary>What the web stand-in logged: one line a request.</summary>
+        public static string WebLog
+        {
+            get { lock (_webLog) return _webLog.ToString(); }
+        }
+
+        /// <summary>Starts the web stand-in, on a free port, over a copy of its data that tests may change.</summary>
+        public static void StartWeb()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            _web = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --data \"{2}\"",
+                Path.Combine(RepositoryRoot, "stubs", "WebServer", "webserver.py"), port, WebData))
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            _web.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (_webLog) _webLog.AppendLine(e.Data); };
+            _web.BeginOutputReadLine();
+            System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port + "/");
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => StopWeb();
+            for (int i = 0; i < 100 && !WebLog.Contains("LISTENING"); i++)
+                System.Threading.Thread.Sleep(50);
+        }
+
+        /// <summary>Stops the web stand-in, as when its server is down.</summary>
+        public static void StopWeb()
+        {
+            if (_web != null && !_web.HasExited) { _web.Kill(); _web.WaitForExit(); }
+        }
+
+        public static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string file in Directory.GetFiles(from))
+                File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+            foreach (string folder in Directory.GetDirectories(from))
+                CopyFolder(folder, Path.Combine(to, Path.GetFileName(folder)));
         }
     }
 }

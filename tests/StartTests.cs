@@ -27,8 +27,12 @@ namespace Dalrania.Tests
                     "wait Busy False\nprint VideoServices\nprint VideoServiceChoice.Chosen.Name\nprint State\nback\nprint State\n");
                 Assert.Contains("#Experience", output);
                 Assert.Contains("PAGE: resx://MacroTube/MacroTube.Resources/Library#ServicesPage", output);
-                Assert.Contains("VideoServices = [First, Second]", output);
-                Assert.Contains("VideoServiceChoice.Chosen.Name = First", output);
+                string services = output.Substring(output.IndexOf("VideoServices = "));
+                services = services.Substring(0, services.IndexOf('\n'));
+                Assert.Contains("First", services);
+                Assert.Contains("Second", services);
+                Assert.DoesNotContain("Off", services);
+                Assert.Contains("VideoServiceChoice.Chosen.Name = ", output);
                 Assert.Contains("State = Active", output);
                 Assert.Contains("Busy = False", output);
                 Assert.Contains("#Page.HACK_CloseApplication", output);

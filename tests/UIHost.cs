@@ -35,6 +35,7 @@ namespace Dalrania.Tests
             Sandbox.Ensure();
             if (Directory.Exists(SharedData)) Directory.Delete(SharedData, true);
             Setup.Install(Folder, Folder);
+            Sandbox.CopyFolder(Path.Combine(Sandbox.WebData, "providers"), Path.Combine(SharedData, "Providers"));
         }
 
         /// <summary>Experience.Busy, which only markup reaches.</summary>

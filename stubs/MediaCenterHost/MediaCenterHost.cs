@@ -13,6 +13,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Microsoft.MediaCenter;
@@ -51,6 +52,10 @@ namespace Dalrania.Stubs
 
         private static object Launch(string assemblyPath, string className, string context)
         {
+            // Media Center runs in its own folder, where the compiler also finds the framework's
+            // assemblies by file name.
+            assemblyPath = Path.GetFullPath(assemblyPath);
+            System.Environment.CurrentDirectory = Path.GetDirectoryName(typeof(MediaCenterHost).Assembly.Location);
             Dictionary<string, object> entryPointInfo = new Dictionary<string, object>();
             if (context != null) entryPointInfo["Context"] = context;
             object entryPoint = Assembly.LoadFrom(assemblyPath).CreateInstance(className, false);
