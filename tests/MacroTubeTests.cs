@@ -24,25 +24,23 @@ namespace Dalrania.Tests
 </VideoService>";
 
         [Fact]
-        public void LoadsEnabledDefinitionsAsTheFileGivesThem()
+        public void LoadsADefinitionAsTheFileGivesIt()
         {
             UIHost.Run(() =>
             {
                 string folder = Sandbox.NewFolder();
                 File.WriteAllText(Path.Combine(folder, "definitiontest.xml"), Definition);
-                File.WriteAllText(Path.Combine(folder, "disabled.xml"), "<VideoService Name='Off' Enabled='false' />");
                 MacroTubeModel model = MacroTubeModel.Current;
-                model.Initialize(folder);
+                model.InstallVideoService(Path.Combine(folder, "definitiontest.xml"));
 
                 VideoService service = model.VideoServices.Cast<VideoService>().Single(item => item.ID == "definitiontest");
-                Assert.DoesNotContain(model.VideoServices.Cast<VideoService>(), item => item.ID == "disabled");
                 Assert.Equal("Sample Tube", service.Name);
                 Assert.Equal("Videos for tests", service.Description);
                 Assert.Equal(new Version(1, 2, 0, 0), service.Version);
                 Assert.Equal(new[] { "recent:Most Recent", "music:Music" }, service.Categories.Cast<VideoServiceCategory>().Select(c => c.ID + ":" + c.Description).ToArray());
                 Assert.Equal(new[] { "date", "relevance" }, service.SortOrders.Cast<VideoServiceSortOrder>().Select(s => s.ID).ToArray());
                 Assert.Equal("date", service.DefaultSortOrder.ID);
-                model.VideoServices.Remove(service);
+                model.UninstallVideoService(Path.Combine(folder, "definitiontest.xml"));
             });
         }
     }

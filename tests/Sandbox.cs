@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Dalrania.Tests
 {
@@ -18,6 +19,7 @@ namespace Dalrania.Tests
         public static readonly string WebData = Path.Combine(Root, "web");
         private static readonly StringBuilder _webLog = new StringBuilder();
         private static Process _web;
+        private static int _port;
 
         static Sandbox()
         {
@@ -47,18 +49,23 @@ namespace Dalrania.Tests
         /// <summary>Starts the web stand-in, on a free port, over a copy of its data that tests may change.</summary>
         public static void StartWeb()
         {
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            if (_port == 0)
+            {
+                TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                _port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + _port + "/");
+                AppDomain.CurrentDomain.ProcessExit += (sender, e) => StopWeb();
+            }
+            int port = _port;
+            int started = Regex.Matches(WebLog, "LISTENING").Count;
             _web = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --data \"{2}\"",
                 Path.Combine(RepositoryRoot, "stubs", "WebServer", "webserver.py"), port, WebData))
             { UseShellExecute = false, RedirectStandardOutput = true });
             _web.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (_webLog) _webLog.AppendLine(e.Data); };
             _web.BeginOutputReadLine();
-            System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port + "/");
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => StopWeb();
-            for (int i = 0; i < 100 && !WebLog.Contains("LISTENING"); i++)
+            for (int i = 0; i < 100 && Regex.Matches(WebLog, "LISTENING").Count == started; i++)
                 System.Threading.Thread.Sleep(50);
         }
 

@@ -71,6 +71,15 @@ namespace Dalrania.Tests
         /// </summary>
         public static string RunHost(string className, string context, string commands)
         {
+            return RunHost(className, context, commands, null, null);
+        }
+
+        /// <summary>
+        /// As RunHost, then, once the condition holds, the last commands before standard input
+        /// closes.
+        /// </summary>
+        public static string RunHost(string className, string context, string commands, Func<bool> condition, string lastCommands)
+        {
             Sandbox.Ensure();
             ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} {3}",
                 Path.Combine(Folder, "MediaCenterHost.exe"), Path.Combine(Folder, "MacroTube.dll"), className, context == null ? "" : "\"" + context + "\""))
@@ -82,6 +91,11 @@ namespace Dalrania.Tests
             using (Process process = Process.Start(start))
             {
                 process.StandardInput.Write(commands);
+                process.StandardInput.Flush();
+                DateTime end = DateTime.UtcNow.AddSeconds(30);
+                while (condition != null && !condition() && DateTime.UtcNow < end)
+                    Thread.Sleep(50);
+                if (lastCommands != null) process.StandardInput.Write(lastCommands);
                 process.StandardInput.Close();
                 string output = process.StandardOutput.ReadToEnd();
                 if (!process.WaitForExit(60000)) process.Kill();

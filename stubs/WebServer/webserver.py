@@ -70,16 +70,17 @@ def provider_version(root):
 
 
 def macrotube_service(method, args):
-    """The MacroTube web service: its answers carry their fields as XML attributes."""
+    """The MacroTube web service: its answers carry their fields as XML attributes, and a list
+    is one element a provider, named as the list."""
     if method == "GetProviderList":
-        return "<ProviderList>%s</ProviderList>" % "".join(
-            "<Provider%s/>" % attributes(ID=os.path.splitext(os.path.basename(path))[0], Version=provider_version(root),
+        return "".join(
+            "<ProviderList%s/>" % attributes(ID=os.path.splitext(os.path.basename(path))[0], Version=provider_version(root),
                                          Description=root.get("Description", ""), ImageUrl=root.get("Image", ""),
                                          Name=root.get("Name", ""), UpdateUrl=VENDOR + "Providers/" + os.path.basename(path))
             for path, root in definitions())
     if method == "GetProviderSummaryList":
-        return "<ProviderVersionList>%s</ProviderVersionList>" % "".join(
-            "<ProviderSummary%s/>" % attributes(ID=os.path.splitext(os.path.basename(path))[0], Version=provider_version(root))
+        return "".join(
+            "<ProviderVersionList%s/>" % attributes(ID=os.path.splitext(os.path.basename(path))[0], Version=provider_version(root))
             for path, root in definitions())
     if method == "GetApplicationVersion":
         package = newest_package(MACROTUBE_UPGRADE_CODE)

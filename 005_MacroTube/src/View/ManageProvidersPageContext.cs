@@ -176,7 +176,7 @@ namespace MacroTube.View
                             }
 
                             // New entries are appended, so this re-sort restores name order.
-                            AvailableProviders.Sort();
+                            AvailableProviders.Sort(AvailableProviders.OrderBy);
 
                             FirePropertyChanged("ProvidersUpdated");
                         });
