@@ -22,9 +22,10 @@ namespace Dalrania.Tests
         static UIHost()
         {
             Install();
+            ServiceHost.Ensure();
             MacroTubeExperience launched = (MacroTubeExperience)MediaCenterHost.Start(Path.Combine(Folder, "MacroTube.dll"), typeof(MacroTubeExperience).FullName, null);
             DateTime end = DateTime.UtcNow.AddSeconds(30);
-            while (!MediaCenterHost.OnApplicationThread(() => launched.State == ExperienceState.Active && !(bool)MediaCenterHost.Read("Busy")) && DateTime.UtcNow < end)
+            while (!MediaCenterHost.OnApplicationThread(() => launched.State == ExperienceState.Active && !(bool)MediaCenterHost.Read("Busy") && launched.VideoServices.Count >= 2) && DateTime.UtcNow < end)
                 Thread.Sleep(20);
             Experience = launched;
         }

@@ -181,6 +181,8 @@ namespace Dalrania.Collections
                         break;
                 }
             }
+            if (type == RegistryValueKind.String)
+                value = value.ToString();
             RegistryKey.SetValue(name, value, type);
         }
         /// <summary>

@@ -211,7 +211,7 @@ namespace MacroTube.View
                         key = localMachine.CreateSubKey(StartMenuEPIDs[i]);
                         try
                         {
-                            key.SetValue("Enabled", ShowOnStartMenu, RegistryValueKind.String);
+                            key.SetValue("Enabled", ShowOnStartMenu.ToString(), RegistryValueKind.String);
                         }
                         finally
                         {
@@ -228,7 +228,7 @@ namespace MacroTube.View
                         key = localMachine.CreateSubKey(StartMenuEPIDs[i]);
                         try
                         {
-                            key.SetValue("Enabled", false, RegistryValueKind.String);
+                            key.SetValue("Enabled", false.ToString(), RegistryValueKind.String);
                         }
                         finally
                         {
@@ -247,7 +247,7 @@ namespace MacroTube.View
                         {
                             key.SetValue("Context", "<settings>", RegistryValueKind.String);
                             key.SetValue("Description", Localization.LookupOrTranslate("#StartMenu_SettingsDescription"), RegistryValueKind.String);
-                            key.SetValue("Enabled", false, RegistryValueKind.String);
+                            key.SetValue("Enabled", false.ToString(), RegistryValueKind.String);
                             key.SetValue("Timestamp", 4, RegistryValueKind.DWord);
                             key.SetValue("Title", Localization.LookupOrTranslate("#StartMenu_SettingsCaption").ToLower(), RegistryValueKind.String);
                         }
@@ -270,7 +270,7 @@ namespace MacroTube.View
                             key = entryPoints.OpenSubKey(VideosEPID, true);
                             try
                             {
-                                key.SetValue("Enabled", ShowInVideos, RegistryValueKind.String);
+                                key.SetValue("Enabled", ShowInVideos.ToString(), RegistryValueKind.String);
                             }
                             finally
                             {
