@@ -37,7 +37,7 @@ namespace Dalrania.Tests
             Assert.Equal("music", UIHost.Run(() => ((VideoServiceCategory)page.CategoryChoice.Chosen).ID));
             Assert.Equal("published", UIHost.Run(() => ((VideoServiceSortOrder)page.SortOrderChoice.Chosen).ID));
             VideoList music = UIHost.Run(() => page.Videos);
-            UIHost.WaitFor(() => music.IsComplete && !music.IsDownloading);
+            UIHost.WaitFor(() => music.IsComplete && !music.IsDownloading && music.Count == 15);
             string[] titles = Titles(music);
             Assert.Equal(15, titles.Length);
             Assert.Equal("Drums video 22", titles[0]);
@@ -46,7 +46,7 @@ namespace Dalrania.Tests
             UIHost.Run(() => page.CategoryChoice.ChosenIndex = 1);
             VideoList sports = UIHost.Run(() => page.Videos);
             Assert.NotSame(music, sports);
-            UIHost.WaitFor(() => sports.IsComplete && !sports.IsDownloading);
+            UIHost.WaitFor(() => sports.IsComplete && !sports.IsDownloading && sports.Count == 15);
             Assert.Equal(15, sports.Count);
             Assert.DoesNotContain(Titles(sports), title => titles.Contains(title) && !title.EndsWith("0") && !title.EndsWith("5"));
 

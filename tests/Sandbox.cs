@@ -26,6 +26,7 @@ namespace Dalrania.Tests
             Directory.CreateDirectory(Root);
             System.Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
             System.Environment.SetEnvironmentVariable("HOME", Root);
+            System.Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Root, "log"));
             CopyFolder(Path.Combine(RepositoryRoot, "stubs", "WebServer", "data"), WebData);
             StartWeb();
         }
@@ -38,6 +39,20 @@ namespace Dalrania.Tests
             string folder = Path.Combine(Root, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
+        }
+
+        /// <summary>The service's event log: every entry written so far.</summary>
+        public static string ServiceLog
+        {
+            get
+            {
+                string folder = Path.Combine(Root, "log");
+                StringBuilder log = new StringBuilder();
+                if (Directory.Exists(folder))
+                    foreach (string file in Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories))
+                        log.AppendLine(File.ReadAllText(file).Replace("\0", ""));
+                return log.ToString();
+            }
         }
 
         /// <summary>What the web stand-in logged: one line a request.</summary>

@@ -418,9 +418,9 @@ namespace Dalrania.MediaCenter.Service
                     }
 
                     // Remove any cached product configuration (may not exist).
-                    if (configurationNode.HasChild(upgradeCode.ToString()))
+                    if (configurationNode["RegisteredProducts"].HasChild(upgradeCode.ToString("B")))
                     {
-                        configurationNode.RemoveChild(upgradeCode.ToString());
+                        configurationNode["RegisteredProducts"].RemoveChild(upgradeCode.ToString("B"));
                     }
                 }
                 return true;

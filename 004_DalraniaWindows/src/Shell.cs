@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.Text;
+using System.Threading;
 
 namespace Dalrania.Windows
 {
@@ -8,12 +8,11 @@ namespace Dalrania.Windows
   {
     /// <summary>
     /// Runs a program without a window, waits for it, and returns its exit code with everything
-    /// it wrote to standard output and standard error.
+    /// it wrote to standard output and standard error. Standard error is read on a thread of its
+    /// own, so neither stream can fill up and stop the program.
     /// </summary>
     public static int ExecuteConsoleCommand( string file, string arguments, out string stdOut, out string stdError )
     {
-      StringBuilder output = new StringBuilder();
-      StringBuilder error = new StringBuilder();
       ProcessStartInfo startInfo = new ProcessStartInfo( file, arguments )
       {
         UseShellExecute = false,
@@ -21,16 +20,15 @@ namespace Dalrania.Windows
         RedirectStandardOutput = true,
         RedirectStandardError = true
       };
-      using( Process process = new Process { StartInfo = startInfo } )
+      using( Process process = Process.Start( startInfo ) )
       {
-        process.OutputDataReceived += delegate( object sender, DataReceivedEventArgs e ) { if( e.Data != null ) lock( output ) output.AppendLine( e.Data ); };
-        process.ErrorDataReceived += delegate( object sender, DataReceivedEventArgs e ) { if( e.Data != null ) lock( error ) error.AppendLine( e.Data ); };
-        process.Start();
-        process.BeginOutputReadLine();
-        process.BeginErrorReadLine();
+        string error = null;
+        Thread errorReader = new Thread( delegate() { error = process.StandardError.ReadToEnd(); } );
+        errorReader.Start();
+        stdOut = process.StandardOutput.ReadToEnd();
+        errorReader.Join();
         process.WaitForExit();
-        stdOut = output.ToString();
-        stdError = error.ToString();
+        stdError = error;
         return process.ExitCode;
       }
     }
