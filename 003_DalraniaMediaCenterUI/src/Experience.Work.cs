@@ -58,7 +58,7 @@ namespace Dalrania.MediaCenter.UI
 
           if (!q)
           {
-            Queue.Add(this);
+            Queue.Insert(0, this);
           }
         }
         // Dequeue for execution.
