@@ -10,11 +10,14 @@
 //   install <bool>    whether the next application install succeeds
 //   print <path>      shows a value the markup binds, a property path from the experience
 //   wait <path> <v>   waits until that value reads v
+//   remote <code> <device name>   a remote control button (HID code, hex) pressed on a device
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Linq;
 using System.Threading;
 using Microsoft.MediaCenter;
 using Microsoft.MediaCenter.Hosting;
@@ -113,6 +116,37 @@ namespace Dalrania.Stubs
             return "[" + string.Join(", ", items.ToArray()) + "]";
         }
 
+        [DllImport("libUser32Stub.so")]
+        private static extern void User32Stub_SetInput(byte[] data, int size, string deviceName);
+
+        [DllImport("libUser32Stub.so")]
+        private static extern IntPtr User32Stub_GetTarget();
+
+        /// <summary>
+        /// A button press as a HID device sends it: the raw input (header of type HID with a handle
+        /// for the device, then the report with the button code) goes to the User32 stand-in, and
+        /// WM_INPUT to the window that registered for raw input, through WinForms. Call it on the
+        /// application thread, which owns that window.
+        /// </summary>
+        public static void PressButton(ushort button, string deviceName)
+        {
+            int header = 8 + 2 * IntPtr.Size;
+            byte[] input = new byte[header + 11];
+            BitConverter.GetBytes(2).CopyTo(input, 0);
+            BitConverter.GetBytes(input.Length).CopyTo(input, 4);
+            byte[] device = IntPtr.Size == 8 ? BitConverter.GetBytes((long)(deviceName.GetHashCode() & 0x7fffffff) + 1) : BitConverter.GetBytes((deviceName.GetHashCode() & 0x7fffffff) + 1);
+            device.CopyTo(input, 8);
+            BitConverter.GetBytes(3).CopyTo(input, header);
+            BitConverter.GetBytes(1).CopyTo(input, header + 4);
+            input[header + 9] = (byte)(button & 0xff);
+            input[header + 10] = (byte)(button >> 8);
+            User32Stub_SetInput(input, input.Length, deviceName);
+            MethodInfo send = typeof(System.Windows.Forms.NativeWindow).Assembly.GetType("System.Windows.Forms.XplatUI")
+                .GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
+                .First(method => method.Name == "SendMessage" && method.GetParameters().Length == 4 && method.GetParameters()[1].ParameterType.IsEnum);
+            send.Invoke(null, new object[] { User32Stub_GetTarget(), Enum.ToObject(send.GetParameters()[1].ParameterType, 0x00FF), IntPtr.Zero, new IntPtr(1) });
+        }
+
         private static void ReadCommands()
         {
             string line;
@@ -146,6 +180,10 @@ namespace Dalrania.Stubs
                             while (OnApplicationThread(() => Show(Read(parts[0]))) != parts[1] && DateTime.UtcNow < end)
                                 Thread.Sleep(50);
                             Console.WriteLine(parts[0] + " = " + OnApplicationThread(() => Show(Read(parts[0]))));
+                            break;
+                        case "remote":
+                            string[] press = argument.Split(new[] { ' ' }, 2);
+                            OnApplicationThread(() => { PressButton(Convert.ToUInt16(press[0], 16), press[1]); return 0; });
                             break;
                         case "":
                             break;

@@ -1,8 +1,8 @@
 /* Stand-in for the three raw-input calls of Windows' User32.dll that the experience's
- * KeystrokeParser makes. Registration always succeeds; the input data and device name are
- * those a caller gave through User32Stub_SetInput, as a remote control or keyboard would send. */
+ * KeystrokeParser makes. Registration always succeeds and remembers the window that asked; the
+ * input data and device name are those a caller gave through User32Stub_SetInput, as a remote
+ * control or keyboard would send them. */
 #include <string.h>
-#include <stdint.h>
 
 #define RID_INPUT 0x10000003
 #define RIDI_DEVICENAME 0x20000007
@@ -11,10 +11,19 @@
 static unsigned char input[64];
 static int input_size = 0;
 static char device_name[256] = "";
+static void *target = 0;
 
+/* Each RAWINPUTDEVICE: usage page, usage, flags, then the window to send input to. */
 int RegisterRawInputDevices(void *devices, unsigned int count, unsigned int size)
 {
-    return devices != 0 && count > 0 && size > 0;
+    if (devices == 0 || count == 0 || size < 8 + sizeof(void *)) return 0;
+    target = *(void **)((char *)devices + 8);
+    return 1;
+}
+
+void *User32Stub_GetTarget(void)
+{
+    return target;
 }
 
 void User32Stub_SetInput(const unsigned char *data, int size, const char *name)
@@ -32,14 +41,13 @@ int GetRawInputData(void *handle, int command, void *data, int *size, int header
     return n;
 }
 
-/* DEVICENAME: the name as UTF-16 characters; *size is in characters. */
+/* DEVICENAME: the name as the caller's characters (8-bit here); *size is in characters. */
 unsigned int GetRawInputDeviceInfo(void *device, int command, void *data, int *size)
 {
     if (command == RIDI_DEVICENAME) {
         int length = (int)strlen(device_name) + 1;
         if (data == 0 || *size < length) { *size = length; return 0; }
-        uint16_t *text = (uint16_t *)data;
-        for (int i = 0; i < length; i++) text[i] = (unsigned char)device_name[i];
+        memcpy(data, device_name, length);
         return (unsigned int)length;
     }
     return 0;
