@@ -116,11 +116,25 @@ namespace Dalrania.Stubs
             return "[" + string.Join(", ", items.ToArray()) + "]";
         }
 
-        [DllImport("libUser32Stub.so")]
-        private static extern void User32Stub_SetInput(byte[] data, int size, string deviceName);
+        private delegate void SetInput(byte[] data, int size, string deviceName);
+        private delegate IntPtr GetTarget();
 
-        [DllImport("libUser32Stub.so")]
-        private static extern IntPtr User32Stub_GetTarget();
+        [DllImport("libdl.so.2")]
+        private static extern IntPtr dlopen(string file, int mode);
+
+        [DllImport("libdl.so.2")]
+        private static extern IntPtr dlsym(IntPtr library, string name);
+
+        /// <summary>
+        /// A function of the User32 stand-in, from the copy that the experience's KeystrokeParser
+        /// loaded beside Dalrania.MediaCenter.UI.dll, so both see the same device.
+        /// </summary>
+        private static T User32Stub<T>(string name)
+        {
+            string folder = Path.GetDirectoryName(AppDomain.CurrentDomain.GetAssemblies().First(assembly => assembly.GetName().Name == "Dalrania.MediaCenter.UI").Location);
+            IntPtr library = dlopen(Path.Combine(folder, "libUser32Stub.so"), 2);
+            return (T)(object)Marshal.GetDelegateForFunctionPointer(dlsym(library, name), typeof(T));
+        }
 
         /// <summary>
         /// A button press as a HID device sends it: the raw input (header of type HID with a handle
@@ -140,11 +154,11 @@ namespace Dalrania.Stubs
             BitConverter.GetBytes(1).CopyTo(input, header + 4);
             input[header + 9] = (byte)(button & 0xff);
             input[header + 10] = (byte)(button >> 8);
-            User32Stub_SetInput(input, input.Length, deviceName);
+            User32Stub<SetInput>("User32Stub_SetInput")(input, input.Length, deviceName);
             MethodInfo send = typeof(System.Windows.Forms.NativeWindow).Assembly.GetType("System.Windows.Forms.XplatUI")
                 .GetMethods(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
                 .First(method => method.Name == "SendMessage" && method.GetParameters().Length == 4 && method.GetParameters()[1].ParameterType.IsEnum);
-            send.Invoke(null, new object[] { User32Stub_GetTarget(), Enum.ToObject(send.GetParameters()[1].ParameterType, 0x00FF), IntPtr.Zero, new IntPtr(1) });
+            send.Invoke(null, new object[] { User32Stub<GetTarget>("User32Stub_GetTarget")(), Enum.ToObject(send.GetParameters()[1].ParameterType, 0x00FF), IntPtr.Zero, new IntPtr(1) });
         }
 
         private static void ReadCommands()
