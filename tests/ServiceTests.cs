@@ -27,8 +27,13 @@ namespace Dalrania.Tests
         public static void Restart()
         {
             Type server = typeof(RegisteredProductsServer);
-            ((System.Collections.IList)server.GetField("_registeredProducts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-            server.GetMethod("LoadConfiguration", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            System.Collections.IList products = (System.Collections.IList)server.GetField("_registeredProducts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            // Held as AddProduct holds it, so a product the experience adds meanwhile waits.
+            lock (products)
+            {
+                products.Clear();
+                server.GetMethod("LoadConfiguration", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            }
             Tick();
         }
 
