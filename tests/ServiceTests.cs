@@ -128,6 +128,7 @@ namespace Dalrania.Tests
             Assert.Equal(new Version(2, 0, 0, 0), RegisteredProducts.GetProduct(code).InstalledVersion);
             ServiceHost.WaitFor(() => File.Exists(refreshed));
             Assert.True(File.Exists(refreshed));
+            RegisteredProducts.RemoveProduct(code);
         }
 
         [Fact]
@@ -157,6 +158,7 @@ namespace Dalrania.Tests
             ServiceHost.WaitFor(() => Sandbox.ServiceLog.Contains("Upgrade failed"));
             Assert.Contains("Installation failed", Sandbox.ServiceLog);
             Assert.Equal(new Version(1, 0, 0, 0), RegisteredProducts.GetProduct(code).InstalledVersion);
+            RegisteredProducts.RemoveProduct(code);
         }
 
         [Fact]
