@@ -75,11 +75,12 @@ namespace Dalrania.Tests
             }
             int port = _port;
             int started = Regex.Matches(WebLog, "LISTENING").Count;
-            _web = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --data \"{2}\"",
+            Process web = _web = Process.Start(new ProcessStartInfo("python3", string.Format("\"{0}\" --port {1} --data \"{2}\"",
                 Path.Combine(RepositoryRoot, "stubs", "WebServer", "webserver.py"), port, WebData))
             { UseShellExecute = false, RedirectStandardOutput = true });
-            _web.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (_webLog) _webLog.AppendLine(e.Data); };
-            _web.BeginOutputReadLine();
+            // Read on a thread of its own: Mono's asynchronous reads wait for a thread-pool
+            // thread, which the service's and the add-in's work can hold for many seconds.
+            new System.Threading.Thread(() => { string line; while ((line = web.StandardOutput.ReadLine()) != null) lock (_webLog) _webLog.AppendLine(line); }) { IsBackground = true }.Start();
             for (int i = 0; i < 100 && Regex.Matches(WebLog, "LISTENING").Count == started; i++)
                 System.Threading.Thread.Sleep(50);
         }

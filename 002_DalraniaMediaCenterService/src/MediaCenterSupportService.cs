@@ -38,6 +38,8 @@ namespace Dalrania.MediaCenter.Service {
         }
 
         public Guid ClientID {
+            // One caller at a time, so the ID obtained is the one kept and stored.
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             get {
                 if (_clientID == Guid.Empty) {                    
                     using (Node registry = Dalrania.Collections.RegistryNode.Create(Registry.LocalMachine, @"SOFTWARE\Dalrania", false)) {
