@@ -62,7 +62,7 @@ namespace Dalrania.Tests
         {
             ServicePageContext page = OpenService("SampleTube");
             VideoList music = UIHost.Run(() => page.Videos);
-            UIHost.WaitFor(() => music.IsComplete && !music.IsDownloading);
+            UIHost.WaitFor(() => music.IsComplete && !music.IsDownloading && music.Count == 15);
             MediaCenterEnvironment environment = AddInHost.Current.MediaCenterEnvironment;
             Video playable = UIHost.Run(() => Enumerable.Range(0, music.Count).Select(i => music[i]).First(v => v.Title == "Tennis video 14"));
             Video removed = UIHost.Run(() => Enumerable.Range(0, music.Count).Select(i => music[i]).First(v => v.Title == "Tennis video 4"));

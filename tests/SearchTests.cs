@@ -42,7 +42,8 @@ namespace Dalrania.Tests
             Assert.Equal("search: baking", category.Description);
             Assert.True(UIHost.Run(() => ((VideoServiceSortOrder)page.SortOrderChoice.Chosen).IsSearchSortOrder));
             VideoList results = UIHost.Run(() => page.Videos);
-            UIHost.WaitFor(() => results.IsComplete && !results.IsDownloading);
+            // A page's videos are added on idle after the page is read, so the count is awaited too.
+            UIHost.WaitFor(() => results.IsComplete && !results.IsDownloading && results.Count == 3);
             string[] titles = BrowseTests.Titles(results);
             Assert.Equal(3, titles.Length);
             Assert.All(titles, title => Assert.StartsWith("Baking", title));
@@ -50,7 +51,7 @@ namespace Dalrania.Tests
 
             VideoList direct = UIHost.Run(() => page.Service.Search("baking"));
             UIHost.Run(() => direct.InterestIndex = 0);
-            UIHost.WaitFor(() => direct.IsComplete && !direct.IsDownloading);
+            UIHost.WaitFor(() => direct.IsComplete && !direct.IsDownloading && direct.Count == 3);
             Assert.Equal(titles, BrowseTests.Titles(direct));
             UIHost.Run(() => UIHost.Experience.History.UnconfirmedBack());
         }

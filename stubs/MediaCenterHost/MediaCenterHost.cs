@@ -1,7 +1,7 @@
 // Stand-in for Windows Media Center's part in starting an add-in: it loads the add-in assembly,
-// creates the entry point class, calls IAddInModule.Initialize and IAddInEntryPoint.Launch, and
-// runs the application thread until the experience closes. Nothing is rendered; the page session
-// and the host print what would be shown.
+// creates the entry point class, calls IAddInModule.Initialize and IAddInEntryPoint.Launch, runs
+// the application thread until the experience closes, and then calls IAddInModule.Uninitialize.
+// Nothing is rendered; the page session and the host print what would be shown.
 // Usage: MediaCenterHost.exe <add-in assembly> <entry point class> [<context>]
 // While it runs, each line on standard input does what a person or the markup would:
 //   back              the Back button (the page's markup calls Experience.History.Back)
@@ -9,6 +9,11 @@
 //   keyboard <text>   the text typed on the next on-screen keyboard
 //   install <bool>    whether the next application install succeeds
 //   print <path>      shows a value the markup binds, a property path from the experience
+//                     (Context first is the shown page's Context, Name[i] an item of a list, and
+//                     the full name of one of the add-in's classes first creates one)
+//   set <path> <value>                  sets a property, as an edit bound to it does
+//   call <path>.<Method> [argument ...] calls a method and prints what it returns; an argument
+//                     @<path> is the object at that path, any other converts to the parameter's type
 //   wait <path> <v>   waits until that value reads v
 //   remote <code> <device name>   a remote control button (HID code, hex) pressed on a device
 using System;
@@ -42,6 +47,11 @@ namespace Dalrania.Stubs
                 new Thread(ReadCommands) { IsBackground = true }.Start();
             }, TimeSpan.Zero);
             Application.Run();
+            // Media Center unloads the add-in once its experience has closed. Mono's X11 driver
+            // cannot destroy the handle of a NativeWindow that is no Control (it casts it to one),
+            // so what that throws is printed as the commands' errors are.
+            try { if (EntryPoint != null) ((IAddInModule)EntryPoint).Uninitialize(); }
+            catch (Exception x) { Console.WriteLine("ERROR: " + x.Message); }
             Console.WriteLine("EXIT");
             return 0;
         }
@@ -88,20 +98,80 @@ namespace Dalrania.Stubs
             return result;
         }
 
-        /// <summary>Reads a property path from the entry point, reaching members markup may reach.</summary>
+        /// <summary>
+        /// Reads a property path from the entry point, reaching members markup may reach. A path
+        /// may start with Context, the shown page's "Context" property, or with the full name of
+        /// one of the add-in's classes, which creates one as a page's markup does; Name[i] is an
+        /// item of a list.
+        /// </summary>
         public static object Read(string path)
         {
             object value = EntryPoint;
-            foreach (string name in path.Split('.'))
+            string[] names = path.Length == 0 ? new string[0] : path.Split('.');
+            int start = 0;
+            if (names.Length > 0 && names[0] == "Context")
+            {
+                lock (PageSession.Current.Pages) value = PageSession.Current.Pages.Last().UIProperties["Context"];
+                start = 1;
+            }
+            for (int count = names.Length; start == 0 && count > 1; count--)
+            {
+                Type created = EntryPoint.GetType().Assembly.GetType(string.Join(".", names, 0, count));
+                if (created == null) continue;
+                value = Activator.CreateInstance(created, true);
+                start = count;
+            }
+            for (int i = start; i < names.Length; i++)
             {
                 if (value == null) return null;
-                PropertyInfo property = null;
-                for (Type type = value.GetType(); property == null && type != null; type = type.BaseType)
-                    property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (property == null) throw new ArgumentException("No property " + name + " on " + value.GetType().Name);
-                value = property.GetValue(value, null);
+                string[] parts = names[i].TrimEnd(']').Split('[');
+                value = Property(value, parts[0]).GetValue(value, null);
+                if (parts.Length < 2) continue;
+                int index = int.Parse(parts[1]);
+                value = value is IList ? ((IList)value)[index] : value.GetType().GetProperty("Item", new[] { typeof(int) }).GetValue(value, new object[] { index });
             }
             return value;
+        }
+
+        private static PropertyInfo Property(object value, string name)
+        {
+            PropertyInfo property = null;
+            for (Type type = value.GetType(); property == null && type != null; type = type.BaseType)
+                property = type.GetProperty(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (property == null) throw new ArgumentException("No property " + name + " on " + value.GetType().Name);
+            return property;
+        }
+
+        /// <summary>A word typed for a value of the given type: a number, a name of the enum, text.</summary>
+        private static object FromWord(string word, Type type)
+        {
+            if (word.StartsWith("@")) return Read(word.Substring(1));
+            if (type.IsEnum) return Enum.Parse(type, word, true);
+            return type == typeof(object) ? word : System.Convert.ChangeType(word, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Sets the property at the end of a path, as markup bound to it does.</summary>
+        public static void Set(string path, string word)
+        {
+            int dot = path.LastIndexOf('.');
+            object target = Read(dot < 0 ? "" : path.Substring(0, dot));
+            PropertyInfo property = Property(target, path.Substring(dot + 1));
+            property.GetSetMethod(true).Invoke(target, new[] { FromWord(word, property.PropertyType) });
+        }
+
+        /// <summary>Calls the method at the end of a path with the words given, as markup does.</summary>
+        public static object Call(string path, string[] words)
+        {
+            int dot = path.LastIndexOf('.');
+            object target = Read(dot < 0 ? "" : path.Substring(0, dot));
+            string name = path.Substring(dot + 1);
+            MethodInfo method = null;
+            for (Type type = target.GetType(); method == null && type != null; type = type.BaseType)
+                method = type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(candidate => candidate.Name == name && candidate.GetParameters().Length == words.Length);
+            if (method == null) throw new ArgumentException("No method " + name + " with " + words.Length + " arguments on " + target.GetType().Name);
+            ParameterInfo[] parameters = method.GetParameters();
+            return method.Invoke(target, words.Select((word, i) => FromWord(word, parameters[i].ParameterType)).ToArray());
         }
 
         public static string Show(object value)
@@ -110,7 +180,7 @@ namespace Dalrania.Stubs
             List<string> items = new List<string>();
             foreach (object item in (IEnumerable)value)
             {
-                PropertyInfo name = item == null ? null : item.GetType().GetProperty("Name") ?? item.GetType().GetProperty("Description");
+                PropertyInfo name = item == null ? null : item.GetType().GetProperty("Name") ?? item.GetType().GetProperty("Title") ?? item.GetType().GetProperty("Description");
                 items.Add(name == null ? Convert.ToString(item) : Convert.ToString(name.GetValue(item, null)));
             }
             return "[" + string.Join(", ", items.ToArray()) + "]";
@@ -187,6 +257,15 @@ namespace Dalrania.Stubs
                             break;
                         case "print":
                             Console.WriteLine(argument + " = " + OnApplicationThread(() => Show(Read(argument))));
+                            break;
+                        case "set":
+                            string[] assignment = argument.Split(new[] { ' ' }, 2);
+                            OnApplicationThread(() => { Set(assignment[0], assignment.Length > 1 ? assignment[1] : ""); return 0; });
+                            break;
+                        case "call":
+                            string[] call = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                            object result = OnApplicationThread(() => Call(call[0], call.Skip(1).ToArray()));
+                            if (result != null) Console.WriteLine(call[0] + " = " + OnApplicationThread(() => Show(result)));
                             break;
                         case "wait":
                             string[] parts = argument.Split(new[] { ' ' }, 2);

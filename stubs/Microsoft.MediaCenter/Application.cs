@@ -23,6 +23,7 @@ namespace Microsoft.MediaCenter.UI
         private static long _order;
         private static Thread _thread;
         private static bool _exit;
+        private static DateTime _exitTime;
 
         public static bool IsApplicationThread
         {
@@ -64,14 +65,15 @@ namespace Microsoft.MediaCenter.UI
                 bool idle = false;
                 lock (_lock)
                 {
-                    if (_exit) break;
-                    if (_queue.Count > 0 && _queue[0].Due <= DateTime.UtcNow)
+                    if (_queue.Count > 0 && _queue[0].Due <= (_exit ? _exitTime : DateTime.UtcNow))
                     {
                         due = _queue[0];
                         _queue.RemoveAt(0);
                     }
                     else if (Idle != null)
                         idle = true;
+                    else if (_exit)
+                        break;
                     else
                     {
                         TimeSpan wait = _queue.Count > 0 ? _queue[0].Due - DateTime.UtcNow : TimeSpan.FromMilliseconds(100);
@@ -89,12 +91,16 @@ namespace Microsoft.MediaCenter.UI
             }
         }
 
-        /// <summary>Host side: ends Run.</summary>
+        /// <summary>
+        /// Host side: ends Run once the calls already due have run and nothing is subscribed to
+        /// Idle, as the add-in goes on running until Media Center unloads it.
+        /// </summary>
         public static void Exit()
         {
             lock (_lock)
             {
                 _exit = true;
+                _exitTime = DateTime.UtcNow;
                 Monitor.PulseAll(_lock);
             }
         }
