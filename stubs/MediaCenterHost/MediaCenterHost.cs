@@ -287,7 +287,7 @@ namespace Dalrania.Stubs
                 }
                 catch (Exception x)
                 {
-                    Console.WriteLine("ERROR: " + (x.InnerException ?? x).Message);
+                    Console.WriteLine("ERROR: " + x.GetBaseException().Message);
                 }
             }
         }
