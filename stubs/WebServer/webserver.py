@@ -6,7 +6,7 @@ http_proxy names, so every address stays as the code and the definitions write i
 is computed from the request and the files under data/. Each request is logged on standard output.
 
 Usage: webserver.py [--port 8642] [--data DIR]"""
-import argparse, base64, glob, hashlib, json, os, re, sys, uuid
+import argparse, base64, glob, hashlib, json, os, re, sys, threading, uuid
 import xml.etree.ElementTree as ET
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlsplit, parse_qs
@@ -19,8 +19,13 @@ MACROTUBE_UPGRADE_CODE = "67d3b81c-83cd-4e92-a0a3-453af26b0125"
 DATA = None
 
 
+LOG_LOCK = threading.Lock()
+
+
 def log(*words):
-    print(*words, flush=True)
+    # Requests are answered on threads of their own; one line at a time, so lines never mix.
+    with LOG_LOCK:
+        print(*words, flush=True)
 
 
 def read_package(path):
