@@ -51,7 +51,7 @@ namespace Dalrania.Stubs
             // cannot destroy the handle of a NativeWindow that is no Control (it casts it to one),
             // so what that throws is printed as the commands' errors are.
             try { if (EntryPoint != null) ((IAddInModule)EntryPoint).Uninitialize(); }
-            catch (Exception x) { Console.WriteLine("ERROR: " + x.Message); }
+            catch (Exception x) { Console.WriteLine("ERROR: " + x.GetBaseException().Message); }
             Console.WriteLine("EXIT");
             return 0;
         }
