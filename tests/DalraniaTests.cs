@@ -29,6 +29,7 @@ namespace Dalrania.Tests
             Assert.Equal(0, (int)new Coercible(null));
             Assert.Null((string)new Coercible(null));
             Assert.Equal("", new Coercible(null).ToString());
+            Assert.Equal(5m, (decimal)new Coercible(5));
         }
 
         [Fact]
@@ -57,6 +58,8 @@ namespace Dalrania.Tests
                 root.Attributes["Text"] = "hello";
                 Node child = root.AddChild("Child");
                 child.Attributes["Value"] = 7L;
+                root.Attributes["Mask"] = 1u;
+                root.Attributes["Mask"] = uint.MaxValue;
                 Guid code = Guid.NewGuid();
                 root["Products"][code.ToString("B")].Attributes["AutomaticCheck"] = false;
             }
@@ -70,6 +73,7 @@ namespace Dalrania.Tests
                 Assert.False(root.HasAttribute("Missing"));
                 Assert.True(root.HasChild("Child"));
                 Assert.Equal(7L, (long)root["Child"].Attributes["Value"]);
+                Assert.Equal(uint.MaxValue, unchecked((uint)(int)root.Attributes["Mask"]));
                 Node product = root["Products"].Single();
                 Assert.False((bool)product.GetAttribute("AutomaticCheck", true));
                 Assert.Equal(new[] { "child", "products" }, root.Select(node => node.Name.ToLowerInvariant()).OrderBy(name => name).ToArray());
@@ -132,7 +136,7 @@ namespace Dalrania.Tests
             Assert.Equal(new[] {
                 "inserting a", "inserted a@0", "untyped a", "resized 1",
                 "inserting b", "inserted b@1", "untyped b", "resized 2",
-                "setting a>c", "removed b", "resized 1", "resized 1", "cleared 1" }, events);
+                "setting a>c", "removed b", "resized 1", "cleared 1", "resized 0" }, events);
             Assert.Throws<Exception>(() => ((System.Collections.IList)list).Add(5));
         }
     }

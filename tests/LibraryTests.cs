@@ -49,6 +49,12 @@ namespace Dalrania.Tests
                 Assert.Equal(1, editor.Index);
                 Assert.Equal("c", editor.Current);
                 Assert.Equal(2, refocused);
+                editor.Items.Add("d");
+                editor.Index = 2;
+                editor.Remove(0);
+                Assert.Equal(1, editor.Index);
+                Assert.Equal("d", editor.Current);
+                editor.Remove(1);
                 editor.Remove(0);
                 Assert.False(editor.CanRemove(0));
                 editor.Remove(0);
@@ -93,6 +99,11 @@ namespace Dalrania.Tests
                 Assert.Throws<Exception>(() => list.NextValue());
                 list.RemoveAt(2);
                 Assert.Equal("b", list.Current);
+                var changes = new List<string>();
+                list.PropertyChanged += (sender, property) => { if (property == "Current") changes.Add(list.Current); };
+                list.Insert(0, "z");
+                list.RemoveAt(0);
+                Assert.Equal(new[] { "a", "b" }, changes);
                 list.Current = "a";
                 Assert.False(list.HasPreviousValue);
                 Assert.Throws<NotSupportedException>(() => list.Current = "z");
@@ -231,14 +242,17 @@ namespace Dalrania.Tests
                 Assert.Contains(second, Overlays.Cast<OverlayContext>());
             });
             Thread.Sleep(700);
+            var removedChanges = new List<string>();
             UIHost.Run(() =>
             {
                 Assert.DoesNotContain(second, Overlays.Cast<OverlayContext>());
                 Assert.True(first.IsActive);
+                second.PropertyChanged += (sender, property) => removedChanges.Add(property);
                 first.Hide();
             });
             UIHost.WaitFor(() => Overlays.Count == 0);
             Assert.False(Overlays.HasPendingOverlays);
+            Assert.Empty(removedChanges);
         }
 
         [Fact]
@@ -289,7 +303,7 @@ namespace Dalrania.Tests
             gates[2].Set();
             Assert.Equal(3, most);
             Assert.Equal(new[] { 1, 3, 5 }, done);
-            Assert.Equal("1.0\0", UIHost.Experience.FriendlyVersion);
+            Assert.Equal("1.0", UIHost.Experience.FriendlyVersion);
         }
     }
 }

@@ -92,6 +92,13 @@ namespace Dalrania.Tests
                 Sandbox.StartWeb();
             }
             Assert.Equal("bonjour offline", Translator.Translate(TranslatableLanguage.English, TranslatableLanguage.French, "Hello offline"));
+
+            // An error reply holds no translation: the text stays as it is, and is asked for again.
+            File.Delete(Path.Combine(Path.GetDirectoryName(cache), "en2ja.cache"));
+            int asked = System.Text.RegularExpressions.Regex.Matches(Sandbox.WebLog, "langpair=en\\|ja").Count;
+            Assert.Equal("Hello error", Translator.Translate(TranslatableLanguage.English, TranslatableLanguage.Japanese, "Hello error"));
+            Assert.Equal("Hello error", Translator.Translate(TranslatableLanguage.English, TranslatableLanguage.Japanese, "Hello error"));
+            UIHost.WaitFor(() => System.Text.RegularExpressions.Regex.Matches(Sandbox.WebLog, "langpair=en\\|ja").Count == asked + 2);
         }
 
         [Fact]

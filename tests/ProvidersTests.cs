@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using MacroTube.Model;
 using MacroTube.View;
 using Microsoft.MediaCenter.UI;
@@ -35,12 +37,24 @@ namespace Dalrania.Tests
         {
             UIHost.Run(() => MacroTubeModel.Current.UninstallVideoService("http://services.vendor.example/Providers/othertube.xml"));
             Assert.False(File.Exists(Path.Combine(Providers, "othertube.xml")));
-            ManageProvidersPageContext page = OpenManageProviders();
+            // The offered versions are read alike where a comma separates decimals.
+            CultureInfo culture = UIHost.Run(() => Thread.CurrentThread.CurrentCulture);
+            UIHost.Run(() => Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE"));
+            ManageProvidersPageContext page;
+            try
+            {
+                page = OpenManageProviders();
+            }
+            finally
+            {
+                UIHost.Run(() => Thread.CurrentThread.CurrentCulture = culture);
+            }
             Assert.Equal(new[] { "OtherTube", "SampleTube" }, UIHost.Run(() => page.AvailableProviders.Cast<VideoServiceReference>().Select(p => p.Name).ToArray()));
             VideoServiceReference other = Find(page, "othertube");
             Assert.True(Find(page, "sampletube").IsInstalled);
             Assert.False(other.IsInstalled);
             Assert.Equal("Cooking clips", other.Description);
+            Assert.Equal(new Version(1, 0), other.Version);
 
             UIHost.Run(() => page.InstallProvider(other));
             UIHost.WaitFor(() => other.IsInstalled && !UIHost.IsBusy);

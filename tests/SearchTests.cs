@@ -88,6 +88,14 @@ namespace Dalrania.Tests
             Assert.Same(guitar, UIHost.Run(() => page.CategoryChoice.Chosen));
             Search(page, "drums");
             Assert.Equal(new[] { "guitar", "drums" }, SearchCategories(page));
+
+            // A damaged history file is read as an empty history, and the next search writes it anew.
+            string historyFile = Path.Combine(UIHost.SharedData, "SearchHistory.xml");
+            File.WriteAllText(historyFile, "<SearchHistory><SearchTerm Value=");
+            search = OpenSearch(page);
+            Assert.Empty(UIHost.Run(() => search.History.Cast<string>().ToArray()));
+            UIHost.Run(() => { search.SearchText.Value = "piano"; search.SearchCommand.Invoke(); });
+            Assert.Contains("Value=\"piano\"", File.ReadAllText(historyFile));
             UIHost.Run(() => { settings.UseGoogleSearchSuggestions = true; settings.NumberOfRecentSearchesToDisplay = 3; });
             UIHost.Run(() => UIHost.Experience.History.UnconfirmedBack());
         }

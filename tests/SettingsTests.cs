@@ -58,7 +58,11 @@ namespace Dalrania.Tests
             Assert.Contains("UseGoogleSearchSuggestions=\"False\"", saved);
             string application = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Media Center\Start Menu\Applications\{67D3B81C-83CD-4E92-A0A3-453AF26B0125}";
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(application))
+            {
                 Assert.Equal("MacroTube", key.GetValue("Title"));
+                Assert.Equal(settings.ShowOnStartMenu.ToString(), key.GetValue("OnStartMenu"));
+                Assert.False(settings.ShowOnStartMenu);
+            }
             Assert.Throws<NotSupportedException>(() => LocalMachineRegistryWriter.GetKey(@"SOFTWARE\Dalrania\Unpublished"));
 
             UIHost.Run(() => UIHost.Experience.Settings.Load());

@@ -39,6 +39,8 @@ namespace Dalrania.Tests
             Assert.Equal("MACROTUBE", translation.Translated);
             UIHost.Run(() => translation.Text = "#General_No");
             Assert.Equal("NO", translation.Translated);
+            UIHost.Run(() => translation.Enabled = false);
+            Assert.Equal("#General_No", translation.Translated);
         }
 
         [Fact]

@@ -8,7 +8,8 @@ namespace Dalrania
         /// <summary>
         /// The steps run in this order. Null, DBNull and Coercible.Undefined give the default. A
         /// value already assignable is returned unchanged. Nullable&lt;T&gt; is reduced to T. Enums
-        /// are parsed. Then the target type's TypeConverter is tried, and then the source type's.
+        /// are parsed. Convertible values go to convertible types through Convert.ChangeType. Then
+        /// the target type's TypeConverter is tried, and then the source type's.
         /// Anything else throws.
         /// </summary>
         public static Object To(Object value, Type type, object defaultValue)
@@ -28,7 +29,7 @@ namespace Dalrania
                 // numeric strings.
                 return Enum.Parse(type, value.ToString(), true);
             }
-            if (type is IConvertible)
+            if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
             {
                 return Convert.ChangeType(value, type);
             }

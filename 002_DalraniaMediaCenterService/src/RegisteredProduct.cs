@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using Storage = Dalrania.MediaCenter.Service.ProductsWebService;
@@ -426,6 +427,7 @@ namespace Dalrania.MediaCenter.Service
             return IsUpgradeAvailable;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)] // one download at a time; the next finds it done
         public Boolean DownloadUpgrade()
         {
             if (IsUpgradeDownloaded || !IsUpgradeAvailable)
@@ -530,18 +532,18 @@ namespace Dalrania.MediaCenter.Service
                 IsWin64 ? "Win64" : "Win32");
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)] // one install at a time; the next finds it done
         public Boolean InstallUpgrade()
         {
             if (!IsUpgradeDownloaded)
                 return false;
 
+            // Configure a place for the output of the command to go.
+            string logTempFile = Path.GetTempFileName();
             try
             {
                 MediaCenterSupportService.Current.Log("Installing upgrade: {0} ({1})", Name, UpgradeCode);
                 _isUpgradeInstalling = true;
-
-                // Configure a place for the output of the command to go.
-                string logTempFile = Path.GetTempFileName();
 
                 // Run the actual command. Error will be 0 when INSTALL returns success, and
                 // there is a difference between success with and without a reboot. In the case
@@ -602,6 +604,12 @@ namespace Dalrania.MediaCenter.Service
             finally
             {
                 _isUpgradeInstalling = false;
+                try
+                {
+                    File.Delete(logTempFile);
+                }
+                catch
+                { }
             }
             return false;
         }
@@ -645,10 +653,10 @@ namespace Dalrania.MediaCenter.Service
 
         internal void SetUpgradeVersion(Version upgradeVersion, byte[] upgradeSignature)
         {
-            _upgradeVersion = upgradeVersion;
             if (!Equal(_upgradeSignature, upgradeSignature) ||
                 UpgradeVersion != upgradeVersion)
             {
+                _upgradeVersion = upgradeVersion;
                 _upgradeSignature = upgradeSignature;
 
                 // Verify the existing installer when it might have changed.
@@ -670,8 +678,8 @@ namespace Dalrania.MediaCenter.Service
             if (File.Exists(filename))
             {
                 // Does the file signature match the description of the upgrade?
-                SHA256 sha = SHA256.Create();
                 // Calculate the signature of the upgrade file.
+                using (SHA256 sha = SHA256.Create())
                 using (FileStream fs = File.OpenRead(filename))
                     if (Equal(UpgradeSignature, sha.ComputeHash(fs)))
                         return true; // When the signature matches, it is valid

@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 
@@ -49,8 +50,12 @@ namespace Dalrania.MediaCenter.Service
         {
             get
             {
-                // Note that this does not lock the _registeredProducts array.
-                return _registeredProducts.AsReadOnly();
+                // A copy taken under the lock, so a product added or removed meanwhile does not
+                // break an enumeration.
+                lock (_registeredProducts)
+                {
+                    return _registeredProducts.ToArray();
+                }
             }
         }
 
@@ -183,6 +188,7 @@ namespace Dalrania.MediaCenter.Service
         /// <param name="autoInstall">
         /// Indicates the product should be installed automatically when available.
         /// </param>
+        [MethodImpl(MethodImplOptions.Synchronized)] // one caller at a time, so a product is added once
         internal static bool ConfigureProduct(
             Guid upgradeCode,
             bool autoCheck,
@@ -365,7 +371,8 @@ namespace Dalrania.MediaCenter.Service
             try
             {
                 LoadConfiguration();
-                CheckTimer = new Timer(CheckTimerCallback, null, TimeSpan.Zero, TimeSpan.FromDays(1));
+                // Hourly, so a download follows its check and an install falls in the night hours.
+                CheckTimer = new Timer(CheckTimerCallback, null, TimeSpan.Zero, TimeSpan.FromHours(1));
                 System.Runtime.Remoting.RemotingConfiguration.RegisterWellKnownServiceType(
                     typeof(RegisteredProductsServer),
                     "RegisteredProducts",
@@ -410,7 +417,7 @@ namespace Dalrania.MediaCenter.Service
             if (product != null)
             {
                 // Remove the download and property and update the application configuration.
-                using (Node configurationNode = RegisteredProductsServer.GetConfiguration(false))
+                using (Node configurationNode = RegisteredProductsServer.GetConfiguration(true))
                 {
                     lock (_registeredProducts)
                     {

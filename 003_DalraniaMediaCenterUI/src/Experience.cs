@@ -70,9 +70,8 @@ namespace Dalrania.MediaCenter.UI
     {
       Debug("-- UNINITIALIZE --");
       Uninitialize();
-      // The parser is created only in Launch, so Uninitialize without an earlier Launch throws
-      // NullReferenceException here.
-      _keystrokeParser.Dispose();
+      // The parser is created only in Launch, so there is none without an earlier Launch.
+      if (_keystrokeParser != null) _keystrokeParser.Dispose();
       Debug("-- UNINITIALIZE COMPLETE --");
     }
 
@@ -179,9 +178,9 @@ namespace Dalrania.MediaCenter.UI
       {
         Version version = AppVersion;
         // A build number becomes a letter suffix: 1.2 with build 1 gives "1.2a", build 2 gives
-        // "1.2b". Build 0 inserts a NUL character instead of nothing.
+        // "1.2b". Build 0 adds nothing.
         return String.Format("{0}.{1}{2}", version.Major, version.Minor,
-                             (Char)(version.Build == 0 ? 0 : 96 + version.Build));
+                             version.Build == 0 ? "" : ((Char)(96 + version.Build)).ToString());
       }
     }
 

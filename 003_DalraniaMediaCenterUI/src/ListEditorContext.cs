@@ -240,12 +240,12 @@ namespace Dalrania.MediaCenter.UI
             if (this.CanRemove(index))
             {
                 // CanRemove keeps at least one item, so Count is at least 1 here and the refocus
-                // index never goes below 0. If the removed item was last, focus moves to the new
-                // last item: with 3 items, removing index 2 leaves Count 2 and focus at 1.
-                // Otherwise the index stays and now points at the following item.
+                // index never goes below 0. If focus is past the new end, it moves to the new
+                // last item: with 3 items and focus at 2, removing any leaves Count 2 and focus at
+                // 1. Otherwise the index stays.
                 this.Items.RemoveAt(index);
                 this.FirePropertyChanged("Items");
-                if ((index >= this.Items.Count))
+                if ((this.Index >= this.Items.Count))
                 {
                     this.RefocusIndex = (this.Items.Count - 1);
                     this.RefocusCommand.Invoke();

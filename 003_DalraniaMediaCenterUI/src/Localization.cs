@@ -128,10 +128,9 @@ namespace Dalrania.MediaCenter.UI
 			{	case "Keyboard":
 					LocalizationKeyboard keyboard = (sender as LocalizationLanguage).Keyboard;
 					// The index only advances when nothing is removed, so consecutive matches are
-					// not skipped. A null keyboard removes nothing, so clearing a language's
-					// keyboard leaves its old entry listed.
+					// not skipped. The language's old keyboard goes, also when the new one is null.
 					for(int i = 0; i < Keyboards.Count; )
-					{	if(keyboard != null && Keyboards[i].Language == keyboard.Language)
+					{	if(Keyboards[i].Language == sender)
 						{	Keyboards.RemoveAt(i);
 						}
 						else

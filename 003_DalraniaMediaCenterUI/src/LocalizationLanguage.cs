@@ -19,7 +19,7 @@ namespace Dalrania.MediaCenter.UI
 		private bool _isAutomatic = false;
 		private LocalizationKeyboard _keyboard = null;
 		private TranslatableLanguage _language;
-		private Version _version = null;
+		private Version _version = new Version("1.0.0.0");
 		
 		private Dictionary<string, string> Cache = new Dictionary<string, string>();
 		private Dictionary<Regex, string> BeforeTranslateTransforms = null;

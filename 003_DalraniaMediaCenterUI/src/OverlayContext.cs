@@ -103,6 +103,8 @@ namespace Dalrania.MediaCenter.UI
 			// resolves during that time.
 			Experience.ExecuteOnApplicationThread(delegate {
 					Experience.Current.Overlays.Remove(this);
+					// Out of the list, it no longer follows the list's size; Show listens again.
+					Experience.Current.Overlays.Resized -= Experience_Overlays_Resized;
 					FirePropertyChanged("OnHide");
 				}, TimeSpan.FromMilliseconds(500)
 			);
@@ -111,6 +113,8 @@ namespace Dalrania.MediaCenter.UI
 		public virtual void Show()
 		{
 			Visible = true;
+			Experience.Current.Overlays.Resized -= Experience_Overlays_Resized;
+			Experience.Current.Overlays.Resized += Experience_Overlays_Resized;
 			// The busy count is raised before queuing and lowered in finally, so it stays balanced
 			// even if PushOverlay throws.
 			Experience.Current.PushBusy();

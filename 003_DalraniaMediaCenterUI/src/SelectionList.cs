@@ -93,14 +93,14 @@ namespace Dalrania.MediaCenter.UI
     private void InnerList_Inserted(NotifyingList<T> list, int index, T item)
 		{
       // The first item added to an empty list becomes current automatically. Later inserts leave
-      // the index unchanged.
+      // the index unchanged, so an insert at or before it changes Current.
       if (this.Count == 1)
 		  {
 		    this.CurrentIndex = 0;
 		  }
 		  else
 		  {
-		    if (index == this.CurrentIndex)
+		    if (index <= this.CurrentIndex)
 		      this.FirePropertyChanged("Current");
 		    this.FirePropertyChanged("HasPreviousValue");
 		    this.FirePropertyChanged("HasNextValue");
@@ -110,14 +110,14 @@ namespace Dalrania.MediaCenter.UI
     private void InnerList_Removed(NotifyingList<T> list, int index, T item)
 		{
       // Removing past the end clamps to the last item. Emptying the list gives Count-1 = -1, which
-      // clears the selection.
+      // clears the selection. Otherwise a removal at or before the index changes Current.
       if (this.CurrentIndex > (this.Count - 1))
 		  {
 		    this.CurrentIndex = (this.Count - 1);
 		  }
 		  else
 		  {
-		    if (index == this.CurrentIndex)
+		    if (index <= this.CurrentIndex)
 		      this.FirePropertyChanged("Current");
 		    this.FirePropertyChanged("HasPreviousValue");
 		    this.FirePropertyChanged("HasNextValue");

@@ -756,11 +756,10 @@ namespace Dalrania.MediaCenter.UI
         }
         else
         {
-          // When no shared file exists, lower case is set to false, while the key default and the
-          // load default above are both true. DebugTrace and LanguageCurrent are not set on this
-          // path and keep their earlier values.
+          // When no shared file exists, the values are the load defaults above. DebugTrace and
+          // LanguageCurrent are not set on this path and keep their earlier values.
           ShowOnStartMenuCurrent = false;
-          StartMenuItemsInLowerCaseCurrent = false;
+          StartMenuItemsInLowerCaseCurrent = true;
           using (XNode sharedNode = XNode.Create("Settings"))
           {
             Debug("-- CREATING DEFAULT SHARED SETTINGS FILE --");
@@ -915,6 +914,7 @@ namespace Dalrania.MediaCenter.UI
           // write shared settings
           using (XNode sharedNode = XNode.Create("Settings"))
           {
+            ((Node)sharedNode).Attributes["DebugTrace"] = DebugTrace;
             ((Node)sharedNode).Attributes["Language"] = Localization.Language.Language.ToString();
             ((Node)sharedNode).Attributes["ShowOnStartMenu"] = ShowOnStartMenu;
             ((Node)sharedNode).Attributes["StartMenuItemsInLowerCase"] = StartMenuItemsInLowerCase;
@@ -941,7 +941,7 @@ namespace Dalrania.MediaCenter.UI
                 using (RegistryKey applicationKey = categoryRootKey.CreateSubKey(Experience.Current.AppID.ToString("B").ToUpper()))
                 {
                   applicationKey.SetValue(@"Category", StartMenuCategory, RegistryValueKind.String);
-                  applicationKey.SetValue(@"OnStartMenu", "True", RegistryValueKind.String);
+                  applicationKey.SetValue(@"OnStartMenu", ShowOnStartMenu.ToString(), RegistryValueKind.String);
                   applicationKey.SetValue(@"TimeStamp", 0, RegistryValueKind.DWord);
                   applicationKey.SetValue(@"Title", Localization.LookupOrTranslate(StartMenuCaption), RegistryValueKind.String);
                 }
@@ -1025,6 +1025,7 @@ namespace Dalrania.MediaCenter.UI
         if (_traceListener != null)
         {
           System.Diagnostics.Debug.Listeners.Remove(_traceListener);
+          _traceListener.Close();
           _traceListener = null;
           Debug("-- DEBUG FILE CLOSED --");
         }
@@ -1053,6 +1054,7 @@ namespace Dalrania.MediaCenter.UI
         if (_traceListener != null)
         {
           System.Diagnostics.Debug.Listeners.Remove(_traceListener);
+          _traceListener.Close();
           _traceListener = null;
           Debug("-- DEBUG FILE CLOSED --");
         }

@@ -154,7 +154,7 @@ namespace Dalrania.MediaCenter.UI
 
         _focus = value;
         FirePropertyChanged("Focus");
-        if (StateManager != null && StateManager.State == UIState.Focus)
+        if (StateManager != null && (StateManager.State == UIState.Focus || StateManager.State == UIState.DeepFocus))
           FirePropertyChanged("Current");
       }
     }

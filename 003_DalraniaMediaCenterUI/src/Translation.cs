@@ -15,11 +15,18 @@ namespace Dalrania.MediaCenter.UI
     readonly static PropertyKey<string> TranslatedKey = new PropertyKey<string>("Translated");
 
     /// <summary>
-    /// Listens to the localization settings so that Translated follows language changes.
+    /// Listens to the localization settings so that Translated follows language changes, until
+    /// disposed.
     /// </summary>
     public Translation()
     {
       Experience.Current.GetSettings().Localization.PropertyChanged += Localization_PropertyChanged;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+      Experience.Current.GetSettings().Localization.PropertyChanged -= Localization_PropertyChanged;
+      base.Dispose(disposing);
     }
 
     public string Text
@@ -59,6 +66,7 @@ namespace Dalrania.MediaCenter.UI
       // this list, so the recompute does not loop. Only these properties trigger a recompute.
       switch (property)
       {
+        case "Enabled":
         case "Text":
         case "ToFirstCapital":
         case "ToLower":

@@ -96,9 +96,11 @@ namespace Dalrania.Windows
             if( authorizedApplication.ProcessImageFileName == applicationProcessImageFilename )
             {
               // One image path may be registered under only one name. Reusing the path with
-              // another name throws, and the existing entry is left unchanged.
+              // another name throws, and the existing entry is left unchanged; the finally block
+              // below releases it.
               if( authorizedApplication.Name != applicationName )
               {
+                application = authorizedApplication;
                 throw new Exception( "This application name is being used by another process image: " + applicationProcessImageFilename + " as '" + authorizedApplication.Name + "'" );
               }
               Console.WriteLine( "\tAlready added." );
@@ -107,9 +109,7 @@ namespace Dalrania.Windows
               application = authorizedApplication;
               throw new EachComItemBreak();
             }
-            // Non-matching items are released here and again by EachComItem after the delegate
-            // returns.
-            Release( authorizedApplication );
+            // Non-matching items are released by EachComItem after the delegate returns.
           } );
           // Runs only when the walk finished without a match, so an entry that already exists is
           // never added a second time.
@@ -186,7 +186,6 @@ namespace Dalrania.Windows
               application = authorizedApplication;
               throw new EachComItemBreak();
             }
-            Release( authorizedApplication );
           } );
           if( application != null )
           {

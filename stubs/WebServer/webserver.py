@@ -161,9 +161,13 @@ def suggestions(query):
 
 
 def translate(langpair, text):
-    """Word by word from data/translation/<source>2<target>.json; unknown words stay as they are."""
+    """Word by word from data/translation/<source>2<target>.json; unknown words stay as they are.
+    A pair without a dictionary gets the service's error reply, which holds no translatedText."""
     source, target = langpair.split("|")
-    with open(os.path.join(DATA, "translation", "%s2%s.json" % (source, target)), encoding="utf-8") as f:
+    dictionary = os.path.join(DATA, "translation", "%s2%s.json" % (source, target))
+    if not os.path.isfile(dictionary):
+        return '{"responseData": null, "responseDetails": "invalid translation language pair", "responseStatus": 400}'
+    with open(dictionary, encoding="utf-8") as f:
         words = json.load(f)
     translated = re.sub(r"[^\W\d_]+", lambda m: words.get(m.group(0).lower(), m.group(0)), text)
     encoded = "".join(c if 32 <= ord(c) < 127 and c not in '"\\' else "\\u%04X" % ord(c) for c in translated)

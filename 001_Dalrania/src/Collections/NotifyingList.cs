@@ -156,11 +156,6 @@ namespace Dalrania.Collections
 
 		protected override void OnClear()
 		{
-			// Clear raises Resized before the items are removed, so handlers see the old Count,
-			// not zero; this differs from insert and remove, which report the size after the
-			// change.
-			OnResized();
-
 			if (_cleared != null)
 				_cleared(this);
 			if (_clearedG != null)
@@ -169,6 +164,10 @@ namespace Dalrania.Collections
 		protected override void OnClearComplete()
 		{
 			base.OnClearComplete();
+
+			// Resized comes after the items are removed, so it reports zero, as insert and remove
+			// report the size after the change.
+			OnResized();
 		}
 
 		protected override void OnInsert(int index, object value)

@@ -148,7 +148,8 @@ namespace Dalrania.Collections
         }
         /// <summary>
         /// Null is stored as an empty string, and a Coercible is unwrapped first. Integer types of
-        /// 32 bits or fewer become DWord and 64-bit types become QWord. Everything else is stored
+        /// 32 bits or fewer become DWord and 64-bit types become QWord, unsigned ones as the signed
+        /// type of the same bits. Everything else is stored
         /// as String: (short)5 becomes DWord 5, 5L becomes QWord 5, and 2.5 becomes the string
         /// "2.5".
         /// </summary>
@@ -172,11 +173,18 @@ namespace Dalrania.Collections
                     case TypeCode.Int16:
                     case TypeCode.UInt16:
                     case TypeCode.Int32:
+                        type = RegistryValueKind.DWord;
+                        break;
                     case TypeCode.UInt32:
+                        // The registry API takes a DWord as Int32: the same 32 bits, read back signed.
+                        value = unchecked((int)(uint)value);
                         type = RegistryValueKind.DWord;
                         break;
                     case TypeCode.Int64:
+                        type = RegistryValueKind.QWord;
+                        break;
                     case TypeCode.UInt64:
+                        value = unchecked((long)(ulong)value);
                         type = RegistryValueKind.QWord;
                         break;
                 }

@@ -34,11 +34,11 @@ namespace Dalrania.Text
         /// </summary>
         private static readonly Regex FormatEncoder = new Regex(@"\{(\d*?)\}", RegexOptions.Compiled);
         /// <summary>
-        /// The whole response is replaced by the captured translatedText. If the pattern does not
-        /// match, the response passes through unchanged.
+        /// The whole response is replaced by the captured translatedText. A response that does not
+        /// match holds no translation.
         /// </summary>
         private static readonly Regex TranslationExtractor = new Regex(@"^.*""responseData""\s*:\s*{\s*""translatedText""\s*:\s*""(.*?)"".*$", RegexOptions.Compiled);
-        private static readonly Regex UnicodeDecoder = new Regex(@"\\u([0-9A-F]{4})", RegexOptions.Compiled);
+        private static readonly Regex UnicodeDecoder = new Regex(@"\\u([0-9A-Fa-f]{4})", RegexOptions.Compiled);
         private static readonly Dictionary<TranslatableLanguage, CultureInfo> _translatableCultures;
         static Translator()
         {
@@ -77,7 +77,12 @@ namespace Dalrania.Text
                     foreach (var target in source.Value)
                     {
                         Log.Emit("-- COMMIT CACHE: {0}, {1} --", source.Key, target.Key);
-                        SaveCache(source.Key, target.Key, _cache[source.Key][target.Key]);
+                        Dictionary<string, string> cache;
+                        lock (_cache)
+                        {
+                            cache = _cache[source.Key][target.Key];
+                        }
+                        SaveCache(source.Key, target.Key, cache);
                     }
                 }
                 _dirtyCaches.Clear();
@@ -150,9 +155,17 @@ namespace Dalrania.Text
         private static void SaveCache(TranslatableLanguage source, TranslatableLanguage target, Dictionary<string, string> cache)
         {
             var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), String.Format(@"Dalrania\Cache\Translation\{0}2{1}.cache", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName));
-            if (!Directory.Exists(Path.GetDirectoryName(path)))
+            try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                if (!Directory.Exists(Path.GetDirectoryName(path)))
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Emit("Error saving cache", ex);
+                return;
             }
             using (var root = Dalrania.Collections.XNode.Create("Translations"))
             {
@@ -182,24 +195,36 @@ namespace Dalrania.Text
 
             String result = text;
             String data = null;
-            if (!_cache.TryGetValue(source, out temp1))
+            bool cached;
+            // The commit timer reads these dictionaries too, under the same locks.
+            lock (_cache)
             {
-                temp1 = new Dictionary<TranslatableLanguage, Dictionary<string, string>>();
-                _cache[source] = temp1;
+                if (!_cache.TryGetValue(source, out temp1))
+                {
+                    temp1 = new Dictionary<TranslatableLanguage, Dictionary<string, string>>();
+                    _cache[source] = temp1;
+                }
+                if (!temp1.TryGetValue(target, out temp2))
+                {
+                    temp2 = LoadCache(source, target);
+                    temp1[target] = temp2;
+                }
             }
-            if (!temp1.TryGetValue(target, out temp2))
+            lock (temp2)
             {
-                temp2 = LoadCache(source, target);
-                temp1[target] = temp2;
+                cached = temp2.TryGetValue(text, out result);
             }
-            // On a miss, this makes a blocking web request. When it fails, the original text is
-            // returned and nothing is cached, so the next call tries again.
-            if (!temp2.TryGetValue(text, out result))
+            // On a miss, this makes a blocking web request. When it fails, or the reply holds no
+            // translation, the original text is returned and nothing is cached, so the next call
+            // tries again.
+            if (!cached)
             {
                 try
                 {
                     Log.Emit("-- TRANSLATING: {0}", text);
                     data = new WebClient() { Headers = { { "Referer", "http://services.dalrania.example" } }, Encoding = Encoding.UTF8 }.DownloadString(String.Format("http://ajax.googleapis.com/ajax/services/language/translate?v=1.0&langpair={0}|{1}&q={2}", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName, Uri.EscapeDataString(FormatEncoder.Replace(text, "x$1x"))));
+                    if (!TranslationExtractor.IsMatch(data))
+                        throw new Exception("No translation in the reply: " + data);
                     result = FormatDecoder.Replace(HttpUtility.HtmlDecode(UnicodeDecode(TranslationExtractor.Replace(data, "$1"))), "{$1}");
                     lock (temp2)
                     {

@@ -17,6 +17,7 @@ namespace MacroTube.Model
         public event EventHandler Progressed;
 
         private readonly string _sourceUrl;
+        private readonly string _outputPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".mpg");
         private TimeSpan _duration = TimeSpan.Zero;
         private TimeSpan _progressTime = TimeSpan.Zero;
         
@@ -49,6 +50,11 @@ namespace MacroTube.Model
             }
         }
 
+        public string OutputPath
+        {
+            get { return _outputPath; }
+        }
+
         public TimeSpan ProgressTime
         {
             get { return _progressTime; }
@@ -72,7 +78,7 @@ namespace MacroTube.Model
 
         public void Start()
         {
-            string output = @"E:\test.mpg";
+            string output = OutputPath;
 
             Process process = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo(FFMPEGPath, String.Format(@"-i - -y -sameq -f dvd ""{0}""", output));
@@ -99,7 +105,7 @@ namespace MacroTube.Model
                 {
                     try
                     {
-                        _progressTime = TimeSpan.FromSeconds(Double.Parse(ProgressRegex.Replace(args.Data, "$2")));
+                        _progressTime = TimeSpan.FromSeconds(Double.Parse(ProgressRegex.Replace(args.Data, "$2"), System.Globalization.CultureInfo.InvariantCulture));
 
                         if (Progressed != null)
                             Progressed(this, EventArgs.Empty);
@@ -186,8 +192,17 @@ namespace MacroTube.Model
                     {
                         Dalrania.Log.Emit("Error Transcoding", e);
 
-                        if (Errored != null)
-                            Errored(this, EventArgs.Empty);
+                        // The transcoder would wait for the rest of its input: stop it, and its
+                        // nonzero exit raises Errored.
+                        try
+                        {
+                            if (!process.HasExited)
+                                process.Kill();
+                        }
+                        catch (InvalidOperationException)
+                        {
+                            // It exited in the meantime.
+                        }
                     }
 
                     Dalrania.Log.Emit("--- THREAD COMPLETE ---");

@@ -51,12 +51,11 @@ namespace MacroTube.Model {
 		}
 		
 		/// <summary>
-		/// Compares against the getter, which returns 0.5 when unset, so this is true even for a
-		/// video without a rating.
+		/// Compares the stored value, since the getter returns 0.5 when unset.
 		/// </summary>
 		public bool IsRated {
 			get {
-				return Rating != float.MinValue;
+				return RatingKey[this] != RatingKey.DefaultValue;
 			}
 		}
 		
@@ -206,8 +205,10 @@ namespace MacroTube.Model {
 						AddInHost.Current.MediaCenterEnvironment.MediaExperience.GoToFullScreen();
 						Experience.Current.PopBusy();
 					});
-				} catch {
+				} catch (Exception e) {
 					Experience.Current.PopBusy();
+					Debug("Error playing video", e);
+					AddInHost.Current.MediaCenterEnvironment.Dialog("This video is either no longer available, or unplayable for technical reasons.", "Video Error", DialogButtons.Ok, -1, true);
 				}
 			});
 		}

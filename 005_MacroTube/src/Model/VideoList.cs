@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Dalrania;
@@ -28,12 +29,12 @@ namespace MacroTube.Model {
 		private Regex _parseDateYesterday = new Regex(@"Yesterday \+0000", RegexOptions.Compiled);
 
 		/// <summary>
-		/// The minimumReadAhead argument is not stored, so MinimumReadAhead stays at 50.
 		/// InterestIndex is still -1 here, so this call starts no download.
 		/// </summary>
 		internal VideoList(VideoService service, UpdateVideosCallback callback, int minimumReadAhead) {
 			_callback = callback;
 			_service = service;
+			_minimumReadAhead = minimumReadAhead;
 			FillReadAhead();
 		}
 
@@ -140,10 +141,15 @@ namespace MacroTube.Model {
 				DownloadingCount += 1;
 				Experience.ExecuteOnWorkerThread(delegate() {
 					XmlDocument xml = _callback(_nextPage, _nextOffset, PageSize);
-					// A null result returns without clearing _inRequest or lowering
-					// DownloadingCount, so no further page is requested and IsDownloading stays
-					// true.
-					if (xml == null) return;
+					// A failed request gives no document: the request ends and IsDownloading clears,
+					// and the page is asked for again when the interest index moves.
+					if (xml == null || xml.DocumentElement == null) {
+						Experience.ExecuteOnApplicationThread(delegate() {
+							_inRequest = false;
+							DownloadingCount -= 1;
+						});
+						return;
+					}
 					Experience.ExecuteOnApplicationThread(delegate() {
 						ProcessResults(xml);
 						DownloadingCount -= 1;
@@ -174,6 +180,7 @@ namespace MacroTube.Model {
 			DateTime date = defaultValue;
 			try {
 				if (!DateTime.TryParse(value, out date)) {
+					date = defaultValue;
 					if (_parseDateElapsedHours.IsMatch(value)) {
 						// Relative dates such as "3 hours ago +0000" are taken from the local
 						// clock; the captured number is the hour count.
@@ -193,14 +200,15 @@ namespace MacroTube.Model {
 		}
 		
 		private double ParseDouble(string value, double defaultValue) {
-			// TryParse writes 0 on failure, so an unparseable value gives 0, not defaultValue.
-			double.TryParse(value, out defaultValue);
-			return defaultValue;
+			// Feeds write numbers with a dot, whatever the culture; an unparseable value gives
+			// defaultValue.
+			double result;
+			return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
 		}
 		
 		private float ParseFloat(string value, float defaultValue) {
-			float.TryParse(value, out defaultValue);
-			return defaultValue;
+			float result;
+			return float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
 		}
 		
 		private void ProcessResults(XmlDocument xml) {
@@ -253,11 +261,11 @@ namespace MacroTube.Model {
 					// Adding is deferred to idle time, so Count and IsComplete may change after
 					// this loop has returned.
 					Experience.Current.ExecuteOnIdle(delegate() {
-						if (Count < int.MaxValue && !string.IsNullOrEmpty(video.VideoUrl)) {
-							Add(video);
+						if (Count < int.MaxValue) {
+							// An item without a playable URL is skipped.
+							if (!string.IsNullOrEmpty(video.VideoUrl)) Add(video);
 						} else {
-							// An item without a playable URL marks the whole list complete, which
-							// stops further page loads.
+							// A full list is complete, which stops further page loads.
 							IsComplete = true;
 						}
 					});

@@ -210,8 +210,8 @@ namespace MacroTube.Model
 			SetName(provider.Name);
 			SetUpdateUrl(new Uri(Model.GetDevelopmentUrl(provider.UpdateUrl)));
 			// The provider version passes through a fixed-point string such as "1.20", which
-			// Version reads as major 1, minor 20.
-			SetVersion(new Version(provider.Version.ToString("F")));
+			// Version reads as major 1, minor 20; it is written with a dot in every culture.
+			SetVersion(new Version(provider.Version.ToString("F", System.Globalization.CultureInfo.InvariantCulture)));
 		}
 
 		public void UpdateIsInstalled()

@@ -7,7 +7,8 @@ using Dalrania.MediaCenter;
 namespace MacroTube.View
 {
 	/// <summary>
-	/// Separate experience that hosts video playback under its own app ID and name.
+	/// Separate experience that hosts video playback under its own name; it shares MacroTube's app
+	/// ID, the product it belongs to.
 	/// </summary>
 	public class MacroTubePlaybackExperience : Dalrania.MediaCenter.UI.Experience
 	{

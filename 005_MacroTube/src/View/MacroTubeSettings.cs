@@ -172,6 +172,7 @@ namespace MacroTube.View
             using (Node localMachineVideos = RegistryNode.Create(Registry.LocalMachine, Path.Combine(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Media Center\Extensibility\Entry Points", VideosEPID), false))
             {
                 this.ShowInVideos = (bool)localMachineVideos.GetAttribute("Enabled", "True");
+                this.ShowInVideosCurrent = this.ShowInVideos;
             }
 
             this.CheckForUpdates = (bool)node.GetAttribute("CheckForUpdates", true);

@@ -56,27 +56,37 @@ namespace MacroTube.View
         public void InstallProvider(VideoServiceReference provider)
         {
             // Busy is pushed before the idle callback and popped inside it, so the indicator
-            // covers the whole install.
+            // covers the whole install, even one that throws.
             Experience.PushBusy();
 
             Experience.ExecuteOnIdle(delegate
             {
-                Experience.Model.InstallVideoService(provider.UpdateUrl.ToString());
-
-                Experience.PopBusy();
+                try
+                {
+                    Experience.Model.InstallVideoService(provider.UpdateUrl.ToString());
+                }
+                finally
+                {
+                    Experience.PopBusy();
+                }
             });
         }
 
         public void UninstallProvider(VideoServiceReference provider)
         {
-            // Same busy pairing as InstallProvider; an exception in the uninstall skips the pop.
+            // Same busy pairing as InstallProvider.
             Experience.PushBusy();
 
             Experience.ExecuteOnIdle(delegate
             {
-                Experience.Model.UninstallVideoService(provider.UpdateUrl.ToString());
-
-                Experience.PopBusy();
+                try
+                {
+                    Experience.Model.UninstallVideoService(provider.UpdateUrl.ToString());
+                }
+                finally
+                {
+                    Experience.PopBusy();
+                }
             });
         }
         #endregion

@@ -103,7 +103,16 @@ namespace MacroTube.View
                 History.Clear();
 
                 XmlDocument document = new XmlDocument();
-                document.Load(HistoryCacheFileName);
+                try
+                {
+                    document.Load(HistoryCacheFileName);
+                }
+                catch (XmlException error)
+                {
+                    // A damaged file leaves the history empty; the next search writes it anew.
+                    Debug("*** ERROR LOADING SEARCH HISTORY ***", error);
+                    return;
+                }
 
                 foreach (XmlNode node in document.DocumentElement.ChildNodes)
                 {
