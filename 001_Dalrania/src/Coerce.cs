@@ -8,9 +8,9 @@ namespace Dalrania
         /// <summary>
         /// The steps run in this order. Null, DBNull and Coercible.Undefined give the default. A
         /// value already assignable is returned unchanged. Nullable&lt;T&gt; is reduced to T. Enums
-        /// are parsed. Convertible values go to convertible types through Convert.ChangeType. Then
-        /// the target type's TypeConverter is tried, and then the source type's.
-        /// Anything else throws.
+        /// are parsed. Then the target type's TypeConverter is tried, and then the source type's;
+        /// then convertible values go to convertible types through Convert.ChangeType, as Int32 to
+        /// Decimal. Anything else throws.
         /// </summary>
         public static Object To(Object value, Type type, object defaultValue)
         {
@@ -29,10 +29,6 @@ namespace Dalrania
                 // numeric strings.
                 return Enum.Parse(type, value.ToString(), true);
             }
-            if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
-            {
-                return Convert.ChangeType(value, type);
-            }
             var converter = TypeDescriptor.GetConverter(type);
             if (converter.CanConvertFrom(value.GetType()))
             {
@@ -43,6 +39,10 @@ namespace Dalrania
                 converter = TypeDescriptor.GetConverter(value.GetType());
                 if (converter.CanConvertTo(type))
                 { return converter.ConvertTo(value, type); }
+            }
+            if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type))
+            {
+                return Convert.ChangeType(value, type);
             }
             throw new Exception(String.Format("Value cannot be coerced into an {0}: {1} ({2})", type.Name, value.ToString(), value.GetType().Name));
         }

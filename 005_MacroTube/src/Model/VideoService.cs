@@ -126,7 +126,7 @@ namespace MacroTube.Model
 
 			if (!categorySortOrders.TryGetValue(sortOrder, out videoList))
 			{
-				// Each list fetches pages of 20 through GetCategoryResults, with category and sort
+				// Each list reads 20 videos ahead through GetCategoryResults, with category and sort
 				// order fixed by the closure.
 				videoList = new VideoList(this, (page, offset, count) => GetCategoryResults(category, sortOrder, page, offset, count), 20);
 				categorySortOrders[sortOrder] = videoList;
