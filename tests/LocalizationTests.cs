@@ -48,9 +48,14 @@ namespace Dalrania.Tests
             int changes = 0;
             EventHandler changed = (sender, e) => changes++;
             ((ITranslator)Localization).LanguageChanged += changed;
+            Translation followed = UIHost.Run(() => new Translation { Text = "#StartMenu_Caption" });
+            Translation disposed = UIHost.Run(() => new Translation { Text = "#StartMenu_Caption" });
+            UIHost.Run(() => disposed.Dispose());
             try
             {
                 LoadLanguage("German");
+                Assert.Equal("MacroTube auf Deutsch", followed.Translated);
+                Assert.Equal("MacroTube", disposed.Translated);
                 Assert.Equal(TranslatableLanguage.German, UIHost.Run(() => Localization.Language.Language));
                 Assert.Equal(1, changes);
                 Assert.Equal("MacroTube auf Deutsch", UIHost.Run(() => Localization.Lookup("StartMenu_Caption")));
