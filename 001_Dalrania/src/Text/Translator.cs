@@ -34,8 +34,8 @@ namespace Dalrania.Text
         /// </summary>
         private static readonly Regex FormatEncoder = new Regex(@"\{(\d*?)\}", RegexOptions.Compiled);
         /// <summary>
-        /// The whole response is replaced by the captured translatedText. A response that does not
-        /// match holds no translation.
+        /// The captured translatedText is the translation. A response that does not match holds
+        /// no translation.
         /// </summary>
         private static readonly Regex TranslationExtractor = new Regex(@"^.*""responseData""\s*:\s*{\s*""translatedText""\s*:\s*""(.*?)"".*$", RegexOptions.Compiled);
         private static readonly Regex UnicodeDecoder = new Regex(@"\\u([0-9A-Fa-f]{4})", RegexOptions.Compiled);
@@ -155,18 +155,6 @@ namespace Dalrania.Text
         private static void SaveCache(TranslatableLanguage source, TranslatableLanguage target, Dictionary<string, string> cache)
         {
             var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), String.Format(@"Dalrania\Cache\Translation\{0}2{1}.cache", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName));
-            try
-            {
-                if (!Directory.Exists(Path.GetDirectoryName(path)))
-                {
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
-                }
-            }
-            catch (Exception ex)
-            {
-                Log.Emit("Error saving cache", ex);
-                return;
-            }
             using (var root = Dalrania.Collections.XNode.Create("Translations"))
             {
                 lock (cache)
@@ -180,6 +168,10 @@ namespace Dalrania.Text
                 }
                 try
                 {
+                    if (!Directory.Exists(Path.GetDirectoryName(path)))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    }
                     root.Save(path);
                 }
                 catch (Exception ex)
@@ -223,9 +215,10 @@ namespace Dalrania.Text
                 {
                     Log.Emit("-- TRANSLATING: {0}", text);
                     data = new WebClient() { Headers = { { "Referer", "http://services.dalrania.example" } }, Encoding = Encoding.UTF8 }.DownloadString(String.Format("http://ajax.googleapis.com/ajax/services/language/translate?v=1.0&langpair={0}|{1}&q={2}", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName, Uri.EscapeDataString(FormatEncoder.Replace(text, "x$1x"))));
-                    if (!TranslationExtractor.IsMatch(data))
+                    Match translation = TranslationExtractor.Match(data);
+                    if (!translation.Success)
                         throw new Exception("No translation in the reply: " + data);
-                    result = FormatDecoder.Replace(HttpUtility.HtmlDecode(UnicodeDecode(TranslationExtractor.Replace(data, "$1"))), "{$1}");
+                    result = FormatDecoder.Replace(HttpUtility.HtmlDecode(UnicodeDecode(translation.Groups[1].Value)), "{$1}");
                     lock (temp2)
                     {
                         temp2[text] = result;
