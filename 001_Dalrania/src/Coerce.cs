@@ -20,8 +20,7 @@ namespace Dalrania
                 return value;
             if (type.IsGenericType && type.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
             {
-                var newtype = new NullableConverter(type).UnderlyingType;
-                type = newtype;
+                type = new NullableConverter(type).UnderlyingType;
             }
             if (type.IsEnum)
             {

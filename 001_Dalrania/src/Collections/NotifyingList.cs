@@ -143,7 +143,7 @@ namespace Dalrania.Collections
 		/// </summary>
 		public int Seek(object value, IComparer comparer)
 		{
-			return (InnerList.BinarySearch(value, comparer));
+			return InnerList.BinarySearch(value, comparer);
 		}
 
 		protected override void OnValidate(object value)
@@ -194,14 +194,14 @@ namespace Dalrania.Collections
 			if (_removing != null)
 				_removing(this, index, (T)value);
 			if (_removingG != null)
-				_removingG(this, index, (T)value);
+				_removingG(this, index, value);
 		}
 		protected override void OnRemoveComplete(int index, object value)
 		{
 			if (_removed != null)
 				_removed(this, index, (T)value);
 			if (_removedG != null)
-				_removedG(this, index, (T)value);
+				_removedG(this, index, value);
 
 			// This runs after the item is gone, so Count is already one less, for example 2 when
 			// removing from 3.
@@ -225,14 +225,14 @@ namespace Dalrania.Collections
 			if (_setting != null)
 				_setting(this, index, (T)oldValue, (T)newValue);
 			if (_settingG != null)
-				_settingG(this, index, (T)oldValue, (T)newValue);
+				_settingG(this, index, oldValue, newValue);
 		}
 		protected override void OnSetComplete(int index, object oldValue, object newValue)
 		{
 			if (_set != null)
 				_set(this, index, (T)oldValue, (T)newValue);
 			if (_setG != null)
-				_setG(this, index, (T)oldValue, (T)newValue);
+				_setG(this, index, oldValue, newValue);
 		}
 
 		#region Generic Implementation
@@ -256,7 +256,7 @@ namespace Dalrania.Collections
 		}
 		T IList<T>.this[int index]
 		{
-			get { return (T)(List[index]); }
+			get { return (T)List[index]; }
 			set { List[index] = value; }
 		}
 

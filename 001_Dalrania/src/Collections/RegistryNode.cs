@@ -200,10 +200,10 @@ namespace Dalrania.Collections
         private class RootRegistryNode : RegistryNode
         {
             public RootRegistryNode(RegistryKey root, string path, bool writable)
-                : base(null, System.IO.Path.GetFileName(root.Name + "\\" + path))
+                : base(null, Path.GetFileName(root.Name + "\\" + path))
             {
                 CheckParameter.NotNull("root", root);
-                CheckParameter.MinimumLength(1,"path", path);
+                CheckParameter.MinimumLength(1, "path", path);
                 // When the path is opened read-only and is missing, RegistryKey stays null and
                 // Exists is false. When it is writable, the path is created.
                 RegistryKey = root.OpenSubKey(path, writable);

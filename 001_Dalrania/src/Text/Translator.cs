@@ -8,6 +8,7 @@ using System.Net;
 using System.Web;
 using System.Globalization;
 using System.Threading;
+using Dalrania.Collections;
 namespace Dalrania.Text
 {
     /// <summary>
@@ -107,12 +108,12 @@ namespace Dalrania.Text
         private static Dictionary<String, String> LoadCache(TranslatableLanguage source, TranslatableLanguage target)
         {
             var result = new Dictionary<string, string>();
-            var filename = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), String.Format(@"Dalrania\Cache\Translation\{0}2{1}.cache", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName));
+            var filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), String.Format(@"Dalrania\Cache\Translation\{0}2{1}.cache", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName));
             try
             {
                 if (File.Exists(filename))
                 {
-                    using (var root = Dalrania.Collections.XNode.Load(filename))
+                    using (var root = XNode.Load(filename))
                     {
                         foreach (var child in root)
                         {
@@ -135,15 +136,15 @@ namespace Dalrania.Text
         {
             lock (_dirtyCaches)
             {
-                Dictionary<TranslatableLanguage, bool> temp;
-                if (!_dirtyCaches.TryGetValue(source, out temp))
+                Dictionary<TranslatableLanguage, bool> targets;
+                if (!_dirtyCaches.TryGetValue(source, out targets))
                 {
-                    temp = new Dictionary<TranslatableLanguage, bool>();
-                    _dirtyCaches[source] = temp;
+                    targets = new Dictionary<TranslatableLanguage, bool>();
+                    _dirtyCaches[source] = targets;
                 }
-                if (!temp.ContainsKey(target))
+                if (!targets.ContainsKey(target))
                 {
-                    temp[target] = true;
+                    targets[target] = true;
                 }
             }
         }
@@ -154,8 +155,8 @@ namespace Dalrania.Text
         /// </summary>
         private static void SaveCache(TranslatableLanguage source, TranslatableLanguage target, Dictionary<string, string> cache)
         {
-            var path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), String.Format(@"Dalrania\Cache\Translation\{0}2{1}.cache", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName));
-            using (var root = Dalrania.Collections.XNode.Create("Translations"))
+            var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), String.Format(@"Dalrania\Cache\Translation\{0}2{1}.cache", GetCulture(source).TwoLetterISOLanguageName, GetCulture(target).TwoLetterISOLanguageName));
+            using (var root = XNode.Create("Translations"))
             {
                 lock (cache)
                 {
@@ -182,8 +183,8 @@ namespace Dalrania.Text
         }
         public static String Translate(TranslatableLanguage source, TranslatableLanguage target, String text)
         {
-            Dictionary<TranslatableLanguage, Dictionary<String, String>> temp1;
-            Dictionary<String, String> temp2;
+            Dictionary<TranslatableLanguage, Dictionary<String, String>> targetCaches;
+            Dictionary<String, String> translations;
 
             String result = text;
             String data = null;
@@ -191,20 +192,20 @@ namespace Dalrania.Text
             // The commit timer reads these dictionaries too, under the same locks.
             lock (_cache)
             {
-                if (!_cache.TryGetValue(source, out temp1))
+                if (!_cache.TryGetValue(source, out targetCaches))
                 {
-                    temp1 = new Dictionary<TranslatableLanguage, Dictionary<string, string>>();
-                    _cache[source] = temp1;
+                    targetCaches = new Dictionary<TranslatableLanguage, Dictionary<string, string>>();
+                    _cache[source] = targetCaches;
                 }
-                if (!temp1.TryGetValue(target, out temp2))
+                if (!targetCaches.TryGetValue(target, out translations))
                 {
-                    temp2 = LoadCache(source, target);
-                    temp1[target] = temp2;
+                    translations = LoadCache(source, target);
+                    targetCaches[target] = translations;
                 }
             }
-            lock (temp2)
+            lock (translations)
             {
-                cached = temp2.TryGetValue(text, out result);
+                cached = translations.TryGetValue(text, out result);
             }
             // On a miss, this makes a blocking web request. When it fails, or the reply holds no
             // translation, the original text is returned and nothing is cached, so the next call
@@ -219,9 +220,9 @@ namespace Dalrania.Text
                     if (!translation.Success)
                         throw new Exception("No translation in the reply: " + data);
                     result = FormatDecoder.Replace(HttpUtility.HtmlDecode(UnicodeDecode(translation.Groups[1].Value)), "{$1}");
-                    lock (temp2)
+                    lock (translations)
                     {
-                        temp2[text] = result;
+                        translations[text] = result;
                     }
                     // Marking is done only after the entry is stored, so the next commit includes
                     // it.
@@ -253,8 +254,7 @@ namespace Dalrania.Text
         {
             string ITranslator.Lookup(String lookupKey)
             {
-                return lookupKey
-                ;
+                return lookupKey;
             }
             string ITranslator.Translate(string text)
             {

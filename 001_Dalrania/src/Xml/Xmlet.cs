@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.XPath;
 using System.Globalization;
+using System.IO;
 namespace Dalrania.Xml
 {
     /// <summary>
@@ -47,8 +48,8 @@ namespace Dalrania.Xml
         public void Save(string filename)
         {
             // FileMode.Create truncates an existing file before the tab-indented XML is written.
-            using (var stream = new System.IO.FileStream(filename, System.IO.FileMode.Create, System.IO.FileAccess.Write))
-            using (var writer = System.Xml.XmlWriter.Create(stream, new System.Xml.XmlWriterSettings() { Indent = true, IndentChars = "\t" }))
+            using (var stream = new FileStream(filename, FileMode.Create, FileAccess.Write))
+            using (var writer = XmlWriter.Create(stream, new XmlWriterSettings() { Indent = true, IndentChars = "\t" }))
             {
                 _node.WriteTo(writer);
             }
@@ -77,7 +78,7 @@ namespace Dalrania.Xml
         public static implicit operator int(Xmlet source)
         {
             double result;
-            if (double.TryParse(source.Value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent | NumberStyles.AllowThousands | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign, System.Globalization.CultureInfo.InvariantCulture, out result))
+            if (double.TryParse(source.Value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent | NumberStyles.AllowThousands | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out result))
             { return (int)result; }
             return int.MinValue;
         }
@@ -87,14 +88,14 @@ namespace Dalrania.Xml
         public static implicit operator float(Xmlet source)
         {
             float result;
-            if (float.TryParse(source.Value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent | NumberStyles.AllowThousands | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign, System.Globalization.CultureInfo.InvariantCulture, out result))
+            if (float.TryParse(source.Value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent | NumberStyles.AllowThousands | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out result))
                 return result;
             return float.NaN;
         }
         public static implicit operator double(Xmlet source)
         {
             double result;
-            if (double.TryParse(source.Value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent | NumberStyles.AllowThousands | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign, System.Globalization.CultureInfo.InvariantCulture, out result))
+            if (double.TryParse(source.Value, NumberStyles.AllowDecimalPoint | NumberStyles.AllowExponent | NumberStyles.AllowThousands | NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out result))
                 return result;
             return double.NaN;
         }

@@ -13,7 +13,7 @@ namespace Dalrania.Xml.Xsl
         /// </summary>
         public static XslCompiledTransform LoadTransform(String name)
         {
-            return XslUtil.LoadTransform(Assembly.GetCallingAssembly(), name);
+            return LoadTransform(Assembly.GetCallingAssembly(), name);
         }
         public static XslCompiledTransform LoadTransform(Assembly assembly, String name)
         {
@@ -29,25 +29,23 @@ namespace Dalrania.Xml.Xsl
         }
         public static String Transform(XslCompiledTransform transform, String input)
         {
-            using (var reader = new System.IO.StringReader(input))
+            using (var reader = new StringReader(input))
             {
                 return Transform(transform, reader);
             }
         }
         public static String Transform(XslCompiledTransform transform, TextReader input)
         {
-            using (var reader = System.Xml.XmlReader.Create(input))
+            using (var reader = XmlReader.Create(input))
             {
-                return XslUtil.Transform(transform, reader);
+                return Transform(transform, reader);
             }
         }
         public static String Transform(XslCompiledTransform transform, Stream input)
         {
-
-            using (var reader = System.Xml.XmlReader.Create(input))
+            using (var reader = XmlReader.Create(input))
             {
-
-                return XslUtil.Transform(transform, reader);
+                return Transform(transform, reader);
             }
         }
         /// <summary>
@@ -55,11 +53,11 @@ namespace Dalrania.Xml.Xsl
         /// </summary>
         public static String Transform(XslCompiledTransform transform, XmlReader input)
         {
-            using (System.IO.StringWriter output = new System.IO.StringWriter())
+            using (StringWriter output = new StringWriter())
             {
                 using (var writer = XmlWriter.Create(output, new XmlWriterSettings() { ConformanceLevel = ConformanceLevel.Auto, Indent = true, IndentChars = "\t", NewLineChars = "\r\n" }))
                 {
-                    XslUtil.Transform(transform, input, writer);
+                    Transform(transform, input, writer);
                 }
                 // Read only after the writer is disposed, so its buffered output has reached the
                 // StringWriter.
