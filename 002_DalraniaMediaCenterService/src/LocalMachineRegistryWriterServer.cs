@@ -69,7 +69,7 @@ namespace Dalrania.MediaCenter.Service
             }
         }
 
-        RegistryKey Dalrania.MediaCenter.Remoting.ILocalMachineRegistryWriter.GetKey(string registeredKeyPath)
+        RegistryKey Remoting.ILocalMachineRegistryWriter.GetKey(string registeredKeyPath)
         {
             return GetKey(registeredKeyPath);
         }

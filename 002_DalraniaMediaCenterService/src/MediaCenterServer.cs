@@ -6,7 +6,7 @@ using System.IO;
 namespace Dalrania.MediaCenter.Service
 {
     /// <summary>
-    /// This class manages the applications in the Windows Media Player Library,
+    /// This class manages the applications in the Windows Media Center library,
     /// primarily to refresh the local cache of application data.
     /// </summary>
     internal class MediaCenterServer : MarshalByRefObject
@@ -17,9 +17,9 @@ namespace Dalrania.MediaCenter.Service
         private static String InstallPath = null;
 
         /// <summary>
-        /// Notifies Windows Media Player that applications have been updated. This runs
-        /// the Dalrania.RefreshApplications.exe executable that actually notifies the 
-        /// Windows Media Player app.
+        /// Notifies Windows Media Center that applications have been updated. This runs
+        /// the Dalrania.MediaCenter.RefreshApplications.exe executable that actually notifies the 
+        /// Windows Media Center app.
         /// </summary>
         public static void NotifyUpdated()
         {

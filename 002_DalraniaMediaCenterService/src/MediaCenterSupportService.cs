@@ -1,18 +1,20 @@
 using System;
-using System.Configuration.Install;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Runtime.Serialization.Formatters;
+using System.Security.Principal;
 using System.ServiceProcess;
 using System.Text;
 
 using Dalrania.Collections;
-using Dalrania.MediaCenter.Service;
 using Microsoft.Win32;
 
 namespace Dalrania.MediaCenter.Service {
     public class MediaCenterSupportService : ServiceBase {    
-        private static readonly object[] NoObjects = new object[0];
-        private static readonly Type[] NoTypes = new Type[0];
         private const string RegistryRoot = @"SOFTWARE\Dalrania\Dalrania.MediaCenter.Service\";
         private static MediaCenterSupportService _current;
 
@@ -39,10 +41,10 @@ namespace Dalrania.MediaCenter.Service {
 
         public Guid ClientID {
             // One caller at a time, so the ID obtained is the one kept and stored.
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
+            [MethodImpl(MethodImplOptions.Synchronized)]
             get {
                 if (_clientID == Guid.Empty) {                    
-                    using (Node registry = Dalrania.Collections.RegistryNode.Create(Registry.LocalMachine, @"SOFTWARE\Dalrania", false)) {
+                    using (Node registry = RegistryNode.Create(Registry.LocalMachine, @"SOFTWARE\Dalrania", false)) {
                         _clientID = new Guid((string)registry.GetAttribute("ClientID", _clientID));
                     }
                 }
@@ -54,7 +56,7 @@ namespace Dalrania.MediaCenter.Service {
                         Log("Error obtaining ClientID", exception);
                         _clientID = Guid.NewGuid();
                     }
-                    using (Node registry = Dalrania.Collections.RegistryNode.Create(Registry.LocalMachine, @"SOFTWARE\Dalrania", true)) {
+                    using (Node registry = RegistryNode.Create(Registry.LocalMachine, @"SOFTWARE\Dalrania", true)) {
                         registry.SetAttribute("ClientID", _clientID);
                     }
                 }
@@ -110,7 +112,7 @@ namespace Dalrania.MediaCenter.Service {
                 }
 
 
-            } catch (System.Exception exception) {
+            } catch (Exception exception) {
                 Log("Error loading configuration", exception);
             }
         }
@@ -193,19 +195,19 @@ namespace Dalrania.MediaCenter.Service {
 
             Log("Starting remoting servers...");
             try {
-                System.Collections.Generic.Dictionary<string,object> properties = new System.Collections.Generic.Dictionary<string,object>();
+                Dictionary<string,object> properties = new Dictionary<string,object>();
                 properties["authorizedGroup"] = "Users";
                 properties["includeVersions"] = false;
                 properties["name"] = "Dalrania.MediaCenter.Service";
                 properties["portName"] = "Dalrania.MediaCenter.Service";
                 properties["secure"] = true;
                 properties["strictBinding"] = false;
-                properties["tokenImpersonationLevel"] = System.Security.Principal.TokenImpersonationLevel.Impersonation;
-                System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider serverProvider = new System.Runtime.Remoting.Channels.BinaryServerFormatterSinkProvider();
-                serverProvider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
-                System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider clientProvider = new System.Runtime.Remoting.Channels.BinaryClientFormatterSinkProvider();
-                System.Runtime.Remoting.Channels.Ipc.IpcChannel channel = new System.Runtime.Remoting.Channels.Ipc.IpcChannel(properties, clientProvider, serverProvider);
-                System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, false);
+                properties["tokenImpersonationLevel"] = TokenImpersonationLevel.Impersonation;
+                BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
+                serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
+                BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
+                IpcChannel channel = new IpcChannel(properties, clientProvider, serverProvider);
+                ChannelServices.RegisterChannel(channel, false);
                 Log("Remoting server started...");                
             } catch (Exception exception) {
                 Log("Error starting remoting server", exception);

@@ -7,7 +7,6 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
-using Storage = Dalrania.MediaCenter.Service.ProductsWebService;
 
 namespace Dalrania.MediaCenter.Service
 {
@@ -293,7 +292,7 @@ namespace Dalrania.MediaCenter.Service
             }
         }
 
-        private Storage.Products WebService
+        private ProductsWebService.Products WebService
         {
             get
             {
@@ -390,7 +389,7 @@ namespace Dalrania.MediaCenter.Service
 
             try
             {
-                Storage.Product info = WebService.GetUpgradeInformation(
+                ProductsWebService.Product info = WebService.GetUpgradeInformation(
                     ClientID,
                     UpgradeCode,
                     InstalledVersion.ToString());
@@ -525,10 +524,10 @@ namespace Dalrania.MediaCenter.Service
         {
             return String.Format(
                 DownloadUrlTemplate,
-                new Uri(this.WebService.Url).Host, // on the server that hosts the web service for regisrations
-                this.ClientID, // c
-                this.UpgradeCode, // p
-                this.InstalledVersion, // v
+                new Uri(this.WebService.Url).Host, // on the server that hosts the web service for registrations
+                this.ClientID,
+                this.UpgradeCode,
+                this.InstalledVersion,
                 IsWin64 ? "Win64" : "Win32");
         }
 
@@ -564,7 +563,7 @@ namespace Dalrania.MediaCenter.Service
                     // Refresh all the product information since we have changed details about 
                     // the client with this install.
                     InstallerProduct = InstalledProduct.FromUpgradeCode(this.UpgradeCode);
-                    MediaCenter.Service.MediaCenterServer.NotifyUpdated();
+                    MediaCenterServer.NotifyUpdated();
                     MediaCenterSupportService.Current.Log("Ugrade installed: {0} ({1})", Name, InstalledVersion);
                     if (AutomaticCheck)
                         QueueCheckForUpgrade();

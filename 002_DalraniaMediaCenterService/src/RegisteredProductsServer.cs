@@ -111,7 +111,7 @@ namespace Dalrania.MediaCenter.Service
                 // for keys that are not present. Note that this needed to be added here
                 // since the default values are not in the defaults.xml file and putting
                 // them there could install outdated values.
-                RegisteredProductsServer.GetConfiguration(upgradeCode, true).Dispose();
+                GetConfiguration(upgradeCode, true).Dispose();
 
                 // Create the product registration information.
                 product = new RegisteredProduct(upgradeCode);
@@ -299,7 +299,7 @@ namespace Dalrania.MediaCenter.Service
             Service.Log("Loading configuration...");
 
             // Try to get the service configuration node defined in the local registry setup
-            using (Node configurationNode = RegisteredProductsServer.GetConfiguration(false))
+            using (Node configurationNode = GetConfiguration(false))
             {
                 // Check for errors and silently fail by not restoring any configured products.
                 if (configurationNode != null)
@@ -417,7 +417,7 @@ namespace Dalrania.MediaCenter.Service
             if (product != null)
             {
                 // Remove the download and property and update the application configuration.
-                using (Node configurationNode = RegisteredProductsServer.GetConfiguration(true))
+                using (Node configurationNode = GetConfiguration(true))
                 {
                     lock (_registeredProducts)
                     {
