@@ -11,7 +11,7 @@ namespace Dalrania.Windows
   {
     private static readonly Guid CLSID_INetFwMgr = new Guid( "{304CE942-6E39-40D8-943A-B913C40C9CD4}");
     private static readonly Guid CLSID_INetFwAuthorizedApplication = new Guid( "{EC9846B3-2762-4A6B-A214-6ACB603462D2}");
-    private static readonly Guid CLSID_INetOpenPort = new Guid( "{0CA545C6-37AD-4A6C-BF92-9F7610067EF5}");
+    private static readonly Guid CLSID_INetFwOpenPort = new Guid( "{0CA545C6-37AD-4A6C-BF92-9F7610067EF5}");
     private static readonly string DefaultApplicationName = Process.GetCurrentProcess().ProcessName;
     /// <summary>
     /// Captured once when the type initializes, so every later call uses the image path of the
@@ -138,7 +138,7 @@ namespace Dalrania.Windows
     }
 
     /// <summary>Obtains the authorized application descriptions.</summary>
-    /// <returns>Application descriptions that have been add by <see cref="AddApplication(System.String,System.String)"/> or an equivalent routine.</returns>
+    /// <returns>Application descriptions that have been added by <see cref="AddApplication(System.String,System.String)"/> or an equivalent routine.</returns>
     public static IList<string> GetAuthorizedApplicationDescriptions()
     {
       var authorizedApplicationDescriptions = new List<string>();
@@ -196,7 +196,7 @@ namespace Dalrania.Windows
           }
           else
           {
-            Console.WriteLine ("\tDidn't exist.");
+            Console.WriteLine( "\tDidn't exist." );
           }
         } );
       }
@@ -268,7 +268,7 @@ namespace Dalrania.Windows
       }
 
       Console.WriteLine( string.Format( "\tOpening: {0,5} {1} - {2}", port, NET_FW_IP_PROTOCOL_ToString( protocol ), portDescription ) );
-      NetFwTypeLib.INetFwOpenPort openPort = Acquire<NetFwTypeLib.INetFwOpenPort>( CLSID_INetOpenPort );
+      NetFwTypeLib.INetFwOpenPort openPort = Acquire<NetFwTypeLib.INetFwOpenPort>( CLSID_INetFwOpenPort );
       openPort.Port = port;
       openPort.Protocol = protocol;
       openPort.Name = portDescription;
