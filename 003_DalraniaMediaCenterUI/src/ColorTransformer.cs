@@ -51,7 +51,7 @@ namespace Dalrania.MediaCenter.UI
 		/// </summary>
 		public static byte MaskComponent(byte component, byte mask)
 		{
-			return (byte)Math.Round(MaskComponent((float)(component / 255F), (float)(mask / 255F)) * 255F);
+			return (byte)Math.Round(MaskComponent(component / 255F, mask / 255F) * 255F);
 		}
 
 		public static float MaskComponent(float component, float mask)
@@ -62,10 +62,10 @@ namespace Dalrania.MediaCenter.UI
 		public static Color Transform(Color color, Color mask)
 		{
 			return new Color(
-				(int)MaskComponent(color.A, mask.A),
-				(int)MaskComponent(color.R, mask.R),
-				(int)MaskComponent(color.G, mask.G),
-				(int)MaskComponent(color.B, mask.B)
+				MaskComponent(color.A, mask.A),
+				MaskComponent(color.R, mask.R),
+				MaskComponent(color.G, mask.G),
+				MaskComponent(color.B, mask.B)
 			);
 		}
 	}

@@ -21,11 +21,11 @@ namespace Dalrania.MediaCenter.UI {
 				// Unhook the old state first so it can no longer raise changes through this
 				// context.
 				if (_controlState != null) {
-					_controlState.HACK_PropertyChanged -= new Microsoft.MediaCenter.UI.PropertyChangedEventHandler(ControlState_PropertyChanged);
+					_controlState.HACK_PropertyChanged -= new PropertyChangedEventHandler(ControlState_PropertyChanged);
 				}
 				_controlState = value;
 				if (_controlState != null) {
-					_controlState.HACK_PropertyChanged += new Microsoft.MediaCenter.UI.PropertyChangedEventHandler(ControlState_PropertyChanged);
+					_controlState.HACK_PropertyChanged += new PropertyChangedEventHandler(ControlState_PropertyChanged);
 				}
 				Debug(this, string.Format("Set ControlState: {0}", _controlState));
 			}
@@ -33,7 +33,7 @@ namespace Dalrania.MediaCenter.UI {
 
 		public Experience Experience {
 			get {
-				return global::Dalrania.MediaCenter.UI.Experience.Current;
+				return Experience.Current;
 			}
 		}
 

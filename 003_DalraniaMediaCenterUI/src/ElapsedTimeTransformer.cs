@@ -40,7 +40,7 @@ namespace Dalrania.MediaCenter.UI
 			if (value is TimeSpan) {
 				TimeSpan timespan = (TimeSpan) value;
 				string format = this.Format;
-				int num = 0;
+				int count = 0;
 
 				// "> 1" means a unit is used only from 2 upward. For example, 36 hours floors to 1
 				// day, so it falls through and shows "36 hours".
@@ -48,15 +48,15 @@ namespace Dalrania.MediaCenter.UI
 					// The unit phrase keeps its own {0}. With Format "{0} ago" this yields "{0}
 					// days ago", and the count is filled in after translation.
 					format = string.Format(this.Format, "{0} days");
-					num = (int) Math.Floor(timespan.TotalDays);
+					count = (int) Math.Floor(timespan.TotalDays);
 				}
 				else if (Math.Floor(timespan.TotalHours) > 1) {
 					format = string.Format(this.Format, "{0} hours");
-					num = (int) Math.Floor(timespan.TotalHours);
+					count = (int) Math.Floor(timespan.TotalHours);
 				}
 				else if (Math.Floor(timespan.TotalMinutes) > 1) {
 					format = string.Format(this.Format, "{0} minutes");
-					num = (int) Math.Floor(timespan.TotalMinutes);
+					count = (int) Math.Floor(timespan.TotalMinutes);
 				}
 				else if (!this.IncludeSeconds) {
 					if (timespan.TotalMinutes > 1) {
@@ -68,7 +68,7 @@ namespace Dalrania.MediaCenter.UI
 				}
 				else if (Math.Floor(timespan.TotalSeconds) > 1) {
 					format = string.Format(this.Format, "{0} seconds");
-					num = (int) Math.Floor(timespan.TotalSeconds);
+					count = (int) Math.Floor(timespan.TotalSeconds);
 				}
 				else if (!IncludeMilliseconds) {
 					if (timespan.TotalSeconds > 1) {
@@ -80,16 +80,16 @@ namespace Dalrania.MediaCenter.UI
 				}
 				else if (Math.Floor(timespan.TotalMilliseconds) != 1) {
 					format = string.Format(this.Format, "{0} milliseconds");
-					num = (int) Math.Floor(timespan.TotalMilliseconds);
+					count = (int) Math.Floor(timespan.TotalMilliseconds);
 				}
 				else {
 					format = string.Format(this.Format, "1 millisecond");
-					num = (int) Math.Floor(timespan.TotalMilliseconds);
+					count = (int) Math.Floor(timespan.TotalMilliseconds);
 				}
 
 				// The phrase is translated while it still holds {0}, so translation entries must
 				// contain the placeholder.
-				return string.Format(Experience.Current.GetSettings().Localization.Translate(format), num);
+				return string.Format(Experience.Current.GetSettings().Localization.Translate(format), count);
 			}
 
 			return "";

@@ -43,7 +43,7 @@ namespace Dalrania.MediaCenter.UI
         // Queue the work.
         lock (Queue)
         {
-          Boolean q = false;
+          Boolean inserted = false;
           // Scans from the end and inserts after the last item whose priority is less than or
           // equal, so equal priorities keep their arrival order.
           for (Int32 i = Queue.Count - 1; i >= 0; --i)
@@ -51,12 +51,12 @@ namespace Dalrania.MediaCenter.UI
             if (Queue[i].Priority <= this.Priority)
             {
               Queue.Insert(i + 1, this);
-              q = true;
+              inserted = true;
               break;
             }
           }
 
-          if (!q)
+          if (!inserted)
           {
             Queue.Insert(0, this);
           }

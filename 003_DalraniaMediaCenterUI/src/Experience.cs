@@ -310,7 +310,7 @@ namespace Dalrania.MediaCenter.UI
       {
         // Only sends the backspace if the application is still foreground, so no keystroke goes to
         // another program.
-        if (Host.ApplicationContext.IsForegroundApplication) System.Windows.Forms.SendKeys.SendWait("{BS}");
+        if (Host.ApplicationContext.IsForegroundApplication) SendKeys.SendWait("{BS}");
       }, Priority.High);
 
       // If we're still in the application, forcefully close it.
@@ -377,7 +377,7 @@ namespace Dalrania.MediaCenter.UI
             Int32 count = _executeOnIdleList.Count;
             // Fast path: a priority equal to or greater than the last item is appended, which
             // keeps FIFO order within one priority.
-            if (count == 0 || (Int32)priority >= (Int32)_executeOnIdleList[count - 1].Priority)
+            if (count == 0 || priority >= _executeOnIdleList[count - 1].Priority)
             {
               _executeOnIdleList.Add(new ExecuteOnIdleItem(handler, priority));
               inserted = count - 1;
@@ -387,7 +387,7 @@ namespace Dalrania.MediaCenter.UI
               inserted = 0;
               for (; inserted < count; ++inserted)
               {
-                if ((Int32)priority < (Int32)_executeOnIdleList[inserted].Priority)
+                if (priority < _executeOnIdleList[inserted].Priority)
                 {
                   _executeOnIdleList.Insert(inserted, new ExecuteOnIdleItem(handler, priority));
                   break;
@@ -533,7 +533,7 @@ namespace Dalrania.MediaCenter.UI
     {
       // Update-service registration runs on a worker thread so remote calls do not block the UI;
       // failures are logged and ignored.
-      if (UseAutomaticUpdateService) ExecuteOnWorkerThread((EmptyDelegate)(() =>
+      if (UseAutomaticUpdateService) ExecuteOnWorkerThread(() =>
       {
         try
         {
@@ -553,7 +553,7 @@ namespace Dalrania.MediaCenter.UI
         {
           Debug("** CONFIGURE UPDATES ERROR **");
         }
-      }));
+      });
     }
 
     protected override void OnPropertyChanged(String property)

@@ -10,7 +10,7 @@ namespace Dalrania.MediaCenter.UI {
 			// Label wins over Description when an object offers both.
 			ILabelled labelled = value as ILabelled;
 			if (labelled != null) {
-				s = (value as ILabelled).Label;
+				s = labelled.Label;
 			} else if (value is IModelItem) {
 				s = (value as IModelItem).Description;
 			} else if (value is string) {

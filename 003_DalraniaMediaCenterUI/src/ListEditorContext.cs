@@ -21,7 +21,7 @@ namespace Dalrania.MediaCenter.UI
         
         private static readonly PropertyKey<bool> TranslateKey = new PropertyKey<bool>("Translate", false);
         
-        private static readonly PropertyKey<ICommand> EditCommandKey = new PropertyKey<Microsoft.MediaCenter.UI.ICommand>("EditCommand", null);
+        private static readonly PropertyKey<ICommand> EditCommandKey = new PropertyKey<ICommand>("EditCommand", null);
         
         public ListEditorContext()
         : 
@@ -78,7 +78,7 @@ namespace Dalrania.MediaCenter.UI
             {
                 // The refocus command runs only on a real change. Setting RefocusIndex directly
                 // updates the value and raises "Index" but does not refocus.
-                if ((this.RefocusIndex == value))
+                if (this.RefocusIndex == value)
                 {
                     return;
                 }
@@ -95,20 +95,20 @@ namespace Dalrania.MediaCenter.UI
             }
             set
             {
-                if ((this._items == value))
+                if (this._items == value)
                 {
                     return;
                 }
                 // Unhook from the old list before swapping, so its Count changes no longer reach
                 // this object.
-                IPropertyObject propertyObj = (this.Items as IPropertyObject);
-                if ((propertyObj != null))
+                IPropertyObject propertyObj = this.Items as IPropertyObject;
+                if (propertyObj != null)
                 {
                     propertyObj.PropertyChanged -= new PropertyChangedEventHandler(this.Items_PropertyChanged);
                 }
                 this._items = value;
-                propertyObj = (value as IPropertyObject);
-                if ((propertyObj != null))
+                propertyObj = value as IPropertyObject;
+                if (propertyObj != null)
                 {
                     propertyObj.PropertyChanged += new PropertyChangedEventHandler(this.Items_PropertyChanged);
                 }
@@ -128,7 +128,7 @@ namespace Dalrania.MediaCenter.UI
             }
             set
             {
-                if ((this._labelTransformer == value))
+                if (this._labelTransformer == value)
                 {
                     return;
                 }
@@ -155,7 +155,7 @@ namespace Dalrania.MediaCenter.UI
             }
             set
             {
-                if ((this._index == value))
+                if (this._index == value)
                 {
                     return;
                 }
@@ -214,11 +214,11 @@ namespace Dalrania.MediaCenter.UI
         protected override void OnPropertyChanged(string property)
         {
             base.OnPropertyChanged(property);
-            if ((property != null))
+            if (property != null)
             {
                 // CanEdit is derived from EditCommand, so it is re-announced whenever the command
                 // changes.
-                if ((property == "EditCommand"))
+                if (property == "EditCommand")
                 {
                     this.FirePropertyChanged("CanEdit");
                     return;
@@ -245,9 +245,9 @@ namespace Dalrania.MediaCenter.UI
                 // 1. Otherwise the index stays.
                 this.Items.RemoveAt(index);
                 this.FirePropertyChanged("Items");
-                if ((this.Index >= this.Items.Count))
+                if (this.Index >= this.Items.Count)
                 {
-                    this.RefocusIndex = (this.Items.Count - 1);
+                    this.RefocusIndex = this.Items.Count - 1;
                     this.RefocusCommand.Invoke();
                 }
             }
@@ -255,10 +255,10 @@ namespace Dalrania.MediaCenter.UI
         
         private void Items_PropertyChanged(IPropertyObject sender, string property)
         {
-            if ((property != null))
+            if (property != null)
             {
                 // Forwards the list's Count change so bindings on this object's Count refresh.
-                if ((property == "Count"))
+                if (property == "Count")
                 {
                     this.FirePropertyChanged("Count");
                     return;

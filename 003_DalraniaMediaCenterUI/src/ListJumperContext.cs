@@ -97,11 +97,11 @@ namespace Dalrania.MediaCenter.UI
             // only empty typed text and so never causes a jump.
             if (ItemPropertyName != null)
             {
-                PropertyInfo ii = item.GetType().GetProperty(ItemPropertyName);
+                PropertyInfo property = item.GetType().GetProperty(ItemPropertyName);
 
-                if (ii != null)
+                if (property != null)
                 {
-                    object value = ii.GetValue(item, (object[])null);
+                    object value = property.GetValue(item, null);
 
                     if (value != null)
                     {

@@ -51,7 +51,7 @@ namespace Dalrania.MediaCenter.UI {
 			_spaceName = (string)node.Attributes["SpaceName"];
 			
 			LocalizationKeyboardPage page;
-			string s;
+			string keys;
 			int i;
 			foreach (Node childNode in node) {
 				// Children other than Page, and Page children other than Row, are ignored; a Page
@@ -60,11 +60,11 @@ namespace Dalrania.MediaCenter.UI {
 					page = new LocalizationKeyboardPage((string)childNode.Attributes["Name"]);
 					foreach (Node gridNode in childNode) {
 						if (gridNode.Name == "Row") {
-							s = (string)gridNode.Attributes["Keys"];
+							keys = (string)gridNode.Attributes["Keys"];
 							// Each character becomes one key, appended to a single flat list
 							// across rows; e.g. Keys "abc" adds "a", "b", "c".
-							for (i = 0; i < s.Length; i++) {
-								page.Keys.Add(s.Substring(i, 1));
+							for (i = 0; i < keys.Length; i++) {
+								page.Keys.Add(keys.Substring(i, 1));
 							}
 						}
 					}

@@ -143,7 +143,7 @@ namespace Dalrania.MediaCenter.UI
 			{	string path = Path.Combine(Experience.Current.GetSettings().Localization.ResourcePath, string.Format("{0}.xml", TwoLetterISOCode));
 				if(File.Exists(path))
 				{	using(XNode @base = XNode.Load(path))
-					{	foreach(Dalrania.Collections.Node node in @base)
+					{	foreach(Node node in @base)
 						{	switch(node.Name)
 							{case "Keyboard":
 									Debug("-- LOADING KEYBOARD: {0}, {1} --", Language, path);
@@ -201,7 +201,7 @@ namespace Dalrania.MediaCenter.UI
 								Description = "This is an automatic translation from English by Google Translation Services (http://translate.google.com).";
 							}
 							
-							foreach(Dalrania.Collections.Node node in file)
+							foreach(Node node in file)
 							{	switch(node.Name)
 								{	case "BeforeTranslate":
 										BeforeTranslateTransforms[new Regex((string)node.Attributes["Pattern"], RegexOptions.Compiled)] = (string)node.Attributes["Replace"];
@@ -283,9 +283,9 @@ namespace Dalrania.MediaCenter.UI
 			if(Cache.TryGetValue(text, out cached))
 				return cached;
 			
-			LocalizationLanguage c = Experience.Current.GetSettings().Localization.BaseLanguage;
+			LocalizationLanguage baseLanguage = Experience.Current.GetSettings().Localization.BaseLanguage;
 			// The base language is the source language, so its text is returned unchanged.
-			if(c == this)
+			if(baseLanguage == this)
 				return text;
 			
 			EnsureLoaded();
@@ -300,10 +300,10 @@ namespace Dalrania.MediaCenter.UI
 				}
 			}
 			
-			c.EnsureLoaded();
-			foreach(Regex transformKey in c.BeforeTranslateTransforms.Keys)
+			baseLanguage.EnsureLoaded();
+			foreach(Regex transformKey in baseLanguage.BeforeTranslateTransforms.Keys)
 			{	if(transformKey.IsMatch(text))
-				{	text = transformKey.Replace(text, c.BeforeTranslateTransforms[transformKey]);
+				{	text = transformKey.Replace(text, baseLanguage.BeforeTranslateTransforms[transformKey]);
 				}
 			}
 			
@@ -313,11 +313,11 @@ namespace Dalrania.MediaCenter.UI
 				}
 			}
 			
-			text = Translator.Translate(c.Language, this.Language, text);
+			text = Translator.Translate(baseLanguage.Language, this.Language, text);
 			
-			foreach(Regex transformKey in c.AfterTranslateTransforms.Keys)
+			foreach(Regex transformKey in baseLanguage.AfterTranslateTransforms.Keys)
 			{	if(transformKey.IsMatch(text))
-				{	text = transformKey.Replace(text, c.AfterTranslateTransforms[transformKey]);
+				{	text = transformKey.Replace(text, baseLanguage.AfterTranslateTransforms[transformKey]);
 				}
 			}
 			
