@@ -27,7 +27,7 @@ namespace Dalrania.MediaCenter.UI
 
     public void Push(string childUI)
     {
-      this.Push(childUI, (string) null);
+      this.Push(childUI, null);
     }
 
     public void PushUnframed(string uiName)

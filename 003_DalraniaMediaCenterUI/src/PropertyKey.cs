@@ -57,18 +57,18 @@ namespace Dalrania.MediaCenter.UI
     {
       get
       {
-        object obj = provider[this];
+        object stored = provider[this];
         // A stored value of another type makes the cast throw InvalidCastException.
-        return (obj == PropertyKey<T>.Undefined ? this.DefaultValue : (T)obj);
+        return (stored == PropertyKey<T>.Undefined ? this.DefaultValue : (T)stored);
       }
       set
       {
-        object obj = provider[this];
+        object stored = provider[this];
         // Setting the default removes the stored value instead of storing it. No event fires if it
         // was already unset.
         if (object.Equals(value, this.DefaultValue))
         {
-          if (obj == PropertyKey<T>.Undefined)
+          if (stored == PropertyKey<T>.Undefined)
           {
             return;
           }
@@ -79,7 +79,7 @@ namespace Dalrania.MediaCenter.UI
         {
           // An equal value is a no-op and fires nothing. Comparison uses object.Equals on boxed
           // values.
-          if (object.Equals(value, obj))
+          if (object.Equals(value, stored))
           {
             return;
           }

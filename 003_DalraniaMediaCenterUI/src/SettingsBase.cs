@@ -914,10 +914,10 @@ namespace Dalrania.MediaCenter.UI
           // write shared settings
           using (XNode sharedNode = XNode.Create("Settings"))
           {
-            ((Node)sharedNode).Attributes["DebugTrace"] = DebugTrace;
-            ((Node)sharedNode).Attributes["Language"] = Localization.Language.Language.ToString();
-            ((Node)sharedNode).Attributes["ShowOnStartMenu"] = ShowOnStartMenu;
-            ((Node)sharedNode).Attributes["StartMenuItemsInLowerCase"] = StartMenuItemsInLowerCase;
+            sharedNode.Attributes["DebugTrace"] = DebugTrace;
+            sharedNode.Attributes["Language"] = Localization.Language.Language.ToString();
+            sharedNode.Attributes["ShowOnStartMenu"] = ShowOnStartMenu;
+            sharedNode.Attributes["StartMenuItemsInLowerCase"] = StartMenuItemsInLowerCase;
 
             if (!Directory.Exists(Path.GetDirectoryName(SharedSettingsFilename)))
             {
@@ -936,9 +936,9 @@ namespace Dalrania.MediaCenter.UI
             try
             {
               // register the application on the start menu
-              using (RegistryKey categoryRootKey = LocalMachineRegistryWriter.GetKey(StartMenuApplicationRootPath))
+              using (RegistryKey applicationRootKey = LocalMachineRegistryWriter.GetKey(StartMenuApplicationRootPath))
               {
-                using (RegistryKey applicationKey = categoryRootKey.CreateSubKey(Experience.Current.AppID.ToString("B").ToUpper()))
+                using (RegistryKey applicationKey = applicationRootKey.CreateSubKey(Experience.Current.AppID.ToString("B").ToUpper()))
                 {
                   applicationKey.SetValue(@"Category", StartMenuCategory, RegistryValueKind.String);
                   applicationKey.SetValue(@"OnStartMenu", ShowOnStartMenu.ToString(), RegistryValueKind.String);

@@ -1,5 +1,6 @@
 using Microsoft.MediaCenter.UI;
 using Dalrania.MediaCenter;
+using System.IO;
 
 namespace Dalrania.MediaCenter.UI
 {
@@ -25,9 +26,9 @@ namespace Dalrania.MediaCenter.UI
       set { this._offset = value; }
     }
 
-    private System.IO.SeekOrigin _origin = System.IO.SeekOrigin.Begin;
+    private SeekOrigin _origin = SeekOrigin.Begin;
 
-    public System.IO.SeekOrigin Origin
+    public SeekOrigin Origin
     {
       get { return this._origin; }
       set { this._origin = value; }
@@ -46,7 +47,7 @@ namespace Dalrania.MediaCenter.UI
       if (text == null) text = value.ToString();
       if (text.Length == 0) return "";
 
-      if (Origin == System.IO.SeekOrigin.Begin)
+      if (Origin == SeekOrigin.Begin)
       {
         // Offset + Length must fit inside the text, otherwise Substring throws
         // ArgumentOutOfRangeException.

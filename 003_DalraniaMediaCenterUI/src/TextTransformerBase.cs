@@ -91,28 +91,28 @@ namespace Dalrania.MediaCenter.UI
       if (value == null)
         return string.Empty;
 
-      string v = value.ToString();
-      if (string.IsNullOrEmpty(v))
+      string text = value.ToString();
+      if (string.IsNullOrEmpty(text))
         return string.Empty;
 
       if (ToTitle)
       {
-        v = Experience.Current.GetSettings().Localization.ToTitleCase(v);
+        text = Experience.Current.GetSettings().Localization.ToTitleCase(text);
       }
       else if (ToLower)
       {
-        v = Experience.Current.GetSettings().Localization.ToLower(v);
+        text = Experience.Current.GetSettings().Localization.ToLower(text);
       }
       else if (ToUpper)
       {
-        v = Experience.Current.GetSettings().Localization.ToUpper(v);
+        text = Experience.Current.GetSettings().Localization.ToUpper(text);
       }
       else if (ToFirstCapital)
       {
-        v = Experience.Current.GetSettings().Localization.ToUpper(v.Substring(0, 1)) + v.Substring(1);
+        text = Experience.Current.GetSettings().Localization.ToUpper(text.Substring(0, 1)) + text.Substring(1);
       }
 
-      return v;
+      return text;
     }
     #endregion
 

@@ -38,8 +38,8 @@ namespace Dalrania.MediaCenter.UI {
 		public void AddRange(IEnumerable range) {
 			// Each item is cast to T, so a wrong-typed item throws midway and earlier items stay
 			// added.
-			foreach (T o in range) {
-				base.Add(o);
+			foreach (T item in range) {
+				base.Add(item);
 			}
 		}
 

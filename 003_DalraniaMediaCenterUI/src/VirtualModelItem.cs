@@ -166,7 +166,6 @@ namespace Dalrania.MediaCenter.UI
     /// A marker object separate from null, so a stored null is kept and is not read as "no value".
     /// </summary>
     internal static readonly object Undefined = new object();
-    private static string[] lineSeparators = new string[] { "\r\n", "\r", "\n" };
 
     object IPropertyStore.this[object key]
     {
@@ -215,9 +214,6 @@ namespace Dalrania.MediaCenter.UI
     {
       FirePropertyChanged(property);
     }
-    #endregion
-
-    #region ObjectConstructors
     #endregion
 
     #region Properties
