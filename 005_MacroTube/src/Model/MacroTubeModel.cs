@@ -11,11 +11,12 @@ using Microsoft.MediaCenter.UI;
 using System.Security.Cryptography;
 using Dalrania.MediaCenter.UI;
 using Dalrania;
+using Dalrania.Collections;
 
 namespace MacroTube.Model
 {
 	#region UpdateVideosCallback
-	public delegate System.Xml.XmlDocument UpdateVideosCallback(int page, int offset, int count);
+	public delegate XmlDocument UpdateVideosCallback(int page, int offset, int count);
 	#endregion
 
     #region MacroTubeModel
@@ -23,8 +24,8 @@ namespace MacroTube.Model
     {
 		#region Private Fields
 
-		private static readonly PropertyKey<int> _VideoListReadAheadKey = new PropertyKey<int>("VideoListReadAhead", 50);
-		private static readonly PropertyKey<int> _VideoListMaximumResultsKey = new PropertyKey<int>("VideoListMaximumResults", int.MaxValue);
+		private static readonly PropertyKey<int> VideoListReadAheadKey = new PropertyKey<int>("VideoListReadAhead", 50);
+		private static readonly PropertyKey<int> VideoListMaximumResultsKey = new PropertyKey<int>("VideoListMaximumResults", int.MaxValue);
 
 		private static MacroTubeModel _current = new MacroTubeModel();
 
@@ -44,10 +45,10 @@ namespace MacroTube.Model
 
 		private MacroTubeModel()
 		{
-			_videoServices.Cleared += new Dalrania.Collections.NotifyingListClearDelegate<VideoService>(VideoServices_Cleared);
-			_videoServices.Inserted += new Dalrania.Collections.NotifyingListInsertDelegate<VideoService>(VideoServices_Inserted);
-			_videoServices.Removed += new Dalrania.Collections.NotifyingListRemoveDelegate<VideoService>(VideoServices_Removed);
-			_videoServices.Set += new Dalrania.Collections.NotifyingListSetDelegate<VideoService>(VideoServices_Set);
+			_videoServices.Cleared += new NotifyingListClearDelegate<VideoService>(VideoServices_Cleared);
+			_videoServices.Inserted += new NotifyingListInsertDelegate<VideoService>(VideoServices_Inserted);
+			_videoServices.Removed += new NotifyingListRemoveDelegate<VideoService>(VideoServices_Removed);
+			_videoServices.Set += new NotifyingListSetDelegate<VideoService>(VideoServices_Set);
 		}
 
 		#endregion
@@ -67,14 +68,14 @@ namespace MacroTube.Model
 
 		public int VideoListMaximumResults
 		{
-			get { return _VideoListMaximumResultsKey[this]; }
-			set { _VideoListMaximumResultsKey[this] = value; }
+			get { return VideoListMaximumResultsKey[this]; }
+			set { VideoListMaximumResultsKey[this] = value; }
 		}
 
         public int VideoListReadAhead
         {
-            get { return _VideoListReadAheadKey[this]; }
-            set { _VideoListReadAheadKey[this] = value; }
+            get { return VideoListReadAheadKey[this]; }
+            set { VideoListReadAheadKey[this] = value; }
         }
 
 		public ListDataSet<VideoService> VideoServices
@@ -100,9 +101,9 @@ namespace MacroTube.Model
 		{
 			_providerPath = path;
 
-			if (System.IO.Directory.Exists(path))
+			if (Directory.Exists(path))
 			{
-				foreach (string file in System.IO.Directory.GetFiles(path, "*.xml", SearchOption.TopDirectoryOnly))
+				foreach (string file in Directory.GetFiles(path, "*.xml", SearchOption.TopDirectoryOnly))
 				{
 					XsltVideoService service = new XsltVideoService(file);
 					service.Initialize();
@@ -147,20 +148,16 @@ namespace MacroTube.Model
 
 		private void OnVideoServicesModified()
 		{
-			#region Fire the event
 			if (_onVideoServicesModifiedDelegate != null)
 				_onVideoServicesModifiedDelegate();
-			#region FirePropertyChanged
 			FirePropertyChanged("VideoServicesModified");
-			#endregion
-			#endregion
 		}
 
 		public void UninstallVideoService(string updateUrl)
 		{
 			try
 			{
-				string id = System.IO.Path.GetFileNameWithoutExtension(updateUrl);
+				string id = Path.GetFileNameWithoutExtension(updateUrl);
 
 				Debug("--- UNINSTALLING VIDEO SERVICE: {0} - {1} ---", id, updateUrl);
 
@@ -194,22 +191,22 @@ namespace MacroTube.Model
 
 		#endregion
 
-		private void VideoServices_Cleared(Dalrania.Collections.NotifyingList<VideoService> list)
+		private void VideoServices_Cleared(NotifyingList<VideoService> list)
 		{
 			OnVideoServicesModified();
 		}
 
-		private void VideoServices_Inserted(Dalrania.Collections.NotifyingList<VideoService> list, int index, VideoService item)
+		private void VideoServices_Inserted(NotifyingList<VideoService> list, int index, VideoService item)
 		{
 			OnVideoServicesModified();
 		}
 
-		private void VideoServices_Removed(Dalrania.Collections.NotifyingList<VideoService> list, int index, VideoService item)
+		private void VideoServices_Removed(NotifyingList<VideoService> list, int index, VideoService item)
 		{
 			OnVideoServicesModified();
 		}
 
-		private void VideoServices_Set(Dalrania.Collections.NotifyingList<VideoService> list, int index, VideoService oldValue, VideoService newValue)
+		private void VideoServices_Set(NotifyingList<VideoService> list, int index, VideoService oldValue, VideoService newValue)
 		{
 			OnVideoServicesModified();
 		}

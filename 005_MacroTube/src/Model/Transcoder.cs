@@ -163,7 +163,7 @@ namespace MacroTube.Model
                     {                                                
                         Dalrania.Log.Emit("OPENNING: {0}", SourceUrl);
 
-                        using (Stream s = client.OpenRead(SourceUrl))
+                        using (Stream source = client.OpenRead(SourceUrl))
                         {
                             
                             foreach (string key in client.ResponseHeaders.Keys)
@@ -174,14 +174,14 @@ namespace MacroTube.Model
                             // Copy buffers
                             byte[] buffer = new byte[0x4000];
                             int bytesRead = -1;
-                            while ((bytesRead = s.Read(buffer, 0, buffer.Length)) > 0)
+                            while ((bytesRead = source.Read(buffer, 0, buffer.Length)) > 0)
                             {
                                 process.StandardInput.BaseStream.Write(buffer, 0, bytesRead);
                                 process.StandardInput.BaseStream.Flush();
                             }
 
                             Dalrania.Log.Emit("--- DOWNLOAD COMPLETE ---");
-                        };
+                        }
 
                         process.StandardInput.Close();
                         process.WaitForExit();

@@ -220,25 +220,25 @@ namespace MacroTube.Model {
 					DownloadedCount += 1;
 					count++;
 					++_nextOffset;
-					XmlElement e = itemNode as XmlElement;
+					XmlElement itemElement = itemNode as XmlElement;
 					Video video = new Video(Service);
-					video.Date = ParseDate(e.Attributes["date"].Value, DateTime.Now);
-					video.Description = e["description"].InnerText;
-					video.Duration = TimeSpan.FromSeconds(ParseDouble(e.Attributes["duration"].Value, 0.0));
-					video.Rating = ParseFloat(e.Attributes["rating"].Value, float.MinValue);
-					video.Title = e.Attributes["title"].Value;
-					if (e["thumbnails"] != null) {
+					video.Date = ParseDate(itemElement.Attributes["date"].Value, DateTime.Now);
+					video.Description = itemElement["description"].InnerText;
+					video.Duration = TimeSpan.FromSeconds(ParseDouble(itemElement.Attributes["duration"].Value, 0.0));
+					video.Rating = ParseFloat(itemElement.Attributes["rating"].Value, float.MinValue);
+					video.Title = itemElement.Attributes["title"].Value;
+					if (itemElement["thumbnails"] != null) {
 						string url = null;
 						int maxWidth = 0;
 						// Keeps the widest thumbnail; all three sizes share its URL. A missing or
 						// non-numeric width throws here.
-						foreach (XmlNode thumbnailNode in e["thumbnails"]) {
-							XmlElement t = thumbnailNode as XmlElement;
-							if (t != null) {
-								int width = int.Parse(t.Attributes["width"].Value);
+						foreach (XmlNode thumbnailNode in itemElement["thumbnails"]) {
+							XmlElement thumbnailElement = thumbnailNode as XmlElement;
+							if (thumbnailElement != null) {
+								int width = int.Parse(thumbnailElement.Attributes["width"].Value);
 								if (width > maxWidth) {
 									maxWidth = width;
-									url = t.Attributes["url"].Value;
+									url = thumbnailElement.Attributes["url"].Value;
 								}
 							}
 						}
@@ -248,12 +248,12 @@ namespace MacroTube.Model {
 							video.LargeThumbnailUrl = url;
 						}
 					}
-					if (e["videos"] != null) {
-						foreach (XmlNode videoNode in e["videos"]) {
-							XmlElement v = videoNode as XmlElement;
-							if (v != null) {
+					if (itemElement["videos"] != null) {
+						foreach (XmlNode videoNode in itemElement["videos"]) {
+							XmlElement videoElement = videoNode as XmlElement;
+							if (videoElement != null) {
 								// Only the first stream element is used.
-								video.VideoUrl = v.Attributes["url"].Value;
+								video.VideoUrl = videoElement.Attributes["url"].Value;
 								break;
 							}
 						}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MacroTube.Model;
 using System.Xml;
 using System.Diagnostics;
 using Microsoft.MediaCenter.UI;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Schema;
@@ -136,17 +137,17 @@ namespace MacroTube.Model
                 XslCompiledTransform transform = Transforms[transformSource.Value];
 
                 // Transform results
-                using (System.IO.Stream outStream = new System.IO.MemoryStream())
+                using (Stream outStream = new MemoryStream())
                 using (XmlTextWriter writer = new XmlTextWriter(outStream, Encoding.UTF8))
                 {
                     transform.Transform(doc, writer);
-                    outStream.Seek(0, System.IO.SeekOrigin.Begin);
+                    outStream.Seek(0, SeekOrigin.Begin);
                     results.Load(outStream);
                 }
             }
             catch (Exception e)
             {
-                Log.Emit(String.Format("Error getting results"), e);
+                Log.Emit("Error getting results", e);
             }
             return results;
         }
@@ -175,7 +176,7 @@ namespace MacroTube.Model
             // Load Definition
             Definition.Load(DefinitionUrl);
 
-            SetID(System.IO.Path.GetFileNameWithoutExtension(DefinitionUrl));
+            SetID(Path.GetFileNameWithoutExtension(DefinitionUrl));
 
             // Check for enabled flag
             if (Definition.DocumentElement.HasAttribute("Enabled"))
@@ -243,8 +244,8 @@ namespace MacroTube.Model
                     {
                         XmlElement element = node as XmlElement;
 
-                        VideoServiceCategory cat = new VideoServiceCategory(element.Attributes["ID"].Value, element.Attributes["Name"].Value);
-                        this.Categories.Add(cat);
+                        VideoServiceCategory category = new VideoServiceCategory(element.Attributes["ID"].Value, element.Attributes["Name"].Value);
+                        this.Categories.Add(category);
                     }
                 }
             }
@@ -258,14 +259,14 @@ namespace MacroTube.Model
                     {
                         XmlElement element = node as XmlElement;
 
-                        VideoServiceSortOrder sort = new VideoServiceSortOrder(
+                        VideoServiceSortOrder sortOrder = new VideoServiceSortOrder(
                             element.Attributes["ID"].Value,
                             element.Attributes["Name"].Value,
                             element.HasAttribute("IsDefaultSortOrder") ? Boolean.Parse(element.Attributes["IsDefaultSortOrder"].Value) : false,
                             element.HasAttribute("IsSearchSortOrder") ? Boolean.Parse(element.Attributes["IsSearchSortOrder"].Value) : false
                         );
 
-                        this.SortOrders.Add(sort);
+                        this.SortOrders.Add(sortOrder);
                     }
                 }
             }
@@ -314,22 +315,21 @@ namespace MacroTube.Model
                             compilerParams.ReferencedAssemblies.Add(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
                             compilerParams.GenerateInMemory = true;
-                            System.CodeDom.Compiler.CompilerResults r = compiler.CompileAssemblyFromSource(compilerParams, source);
+                            System.CodeDom.Compiler.CompilerResults compilerResults = compiler.CompileAssemblyFromSource(compilerParams, source);
 
                             // Add new instance to provider repository
-                            if (r.Errors.HasErrors)
+                            if (compilerResults.Errors.HasErrors)
                             {
-                                string error = "";
-                                error = r.Errors.Count.ToString() + " Errors:";
-                                for (int x = 0; x < r.Errors.Count; x++)
+                                string error = compilerResults.Errors.Count.ToString() + " Errors:";
+                                for (int x = 0; x < compilerResults.Errors.Count; x++)
                                 {
-                                    error = error + "\r\nLine: " + r.Errors[x].Line.ToString() + " - " + r.Errors[x].ErrorText;
+                                    error = error + "\r\nLine: " + compilerResults.Errors[x].Line.ToString() + " - " + compilerResults.Errors[x].ErrorText;
                                 }
                                 Debug("ERROR COMPILING PROVIDER: {0}", error);
                             }
                             else
                             {
-                                VideoService.AddProvider((VideoProvider)r.CompiledAssembly.CreateInstance(node.Attributes["class"].Value));
+                                VideoService.AddProvider((VideoProvider)compilerResults.CompiledAssembly.CreateInstance(node.Attributes["class"].Value));
                                 Debug("-- LOADED PROVIDER: {0} --", node.Attributes["class"].Value);
                             }
                         }

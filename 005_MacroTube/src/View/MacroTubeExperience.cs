@@ -102,23 +102,23 @@ namespace MacroTube.View
 
         private void LoadServices()
         {
-            Experience.ExecuteOnApplicationThread(new EmptyDelegate(delegate()
+            Experience.ExecuteOnApplicationThread(delegate()
             {
                 Model.Initialize(Path.Combine(Settings.SharedDataPath, "Providers"));
 
                 VideoServiceChoice.Options = VideoServices;
                 FirePropertyChanged("VideoServiceChoice");
-            }));
+            });
         }
 
         protected override void OnReady()
         {
             base.OnReady();
 
-            Experience.ExecuteOnWorkerThread(new EmptyDelegate(delegate()
+            Experience.ExecuteOnWorkerThread(delegate()
             {
                 Settings.PerformUpdateCheck(false);
-            }));
+            });
 
         }
 

@@ -29,7 +29,7 @@ namespace MacroTube.View
         private const string VideosEPID = "{0B68058A-7FDD-4600-95E0-C845C0567425}";
         private const string SettingsEPID = "{CE16A676-2200-45dd-B8E1-339B58AEEDA1}";
 
-        private Microsoft.MediaCenter.UI.Choice _numberOfRecentSearchesToDisplayChoice;
+        private Choice _numberOfRecentSearchesToDisplayChoice;
 
         public MacroTubeSettings(MacroTubeExperience experience)
             : base(experience)
@@ -41,7 +41,7 @@ namespace MacroTube.View
             options.Add("#Settings_Search_Display_4_Title");
             options.Add("#Settings_Search_Display_5_Title");
 
-            _numberOfRecentSearchesToDisplayChoice = new Microsoft.MediaCenter.UI.Choice();
+            _numberOfRecentSearchesToDisplayChoice = new Choice();
             _numberOfRecentSearchesToDisplayChoice.Options = options;
             _numberOfRecentSearchesToDisplayChoice.ChosenChanged += new EventHandler(NumberOfRecentSearchesToDisplayChoice_ChosenChanged);
         }
@@ -73,7 +73,7 @@ namespace MacroTube.View
             set { NumberOfRecentSearchesToDisplayKey[this] = value; }
         }
 
-        public Microsoft.MediaCenter.UI.Choice NumberOfRecentSearchesToDisplayChoice
+        public Choice NumberOfRecentSearchesToDisplayChoice
         {
             get { return _numberOfRecentSearchesToDisplayChoice; }
         }
@@ -114,11 +114,11 @@ namespace MacroTube.View
 
             if (!force && LastUpdateCheck > DateTime.Now.AddDays(-3)) return;
 
-            MacroTubeWebService.MacroTubeService ws = new MacroTube.MacroTubeWebService.MacroTubeService();
-            MacroTubeWebService.ApplicationVersion version = ws.GetApplicationVersion(false);
+            MacroTubeWebService.MacroTubeService webService = new MacroTubeWebService.MacroTubeService();
+            MacroTubeWebService.ApplicationVersion version = webService.GetApplicationVersion(false);
 
-            System.Version thisVersion = this.GetType().Assembly.GetName().Version;
-            System.Version thatVersion = new Version(version.Version);
+            Version thisVersion = this.GetType().Assembly.GetName().Version;
+            Version thatVersion = new Version(version.Version);
 
             Debug("--- VERSION CHECK: {0} => {1} ---", thisVersion, thatVersion);
             if (thisVersion < thatVersion)
@@ -169,7 +169,7 @@ namespace MacroTube.View
             base.OnSharedLoad(node);
 
             // Retrieve state from the LocalMachine registry.
-            using (Node localMachineVideos = RegistryNode.Create(Registry.LocalMachine, Path.Combine(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Media Center\Extensibility\Entry Points", VideosEPID), false))
+            using (Node localMachineVideos = RegistryNode.Create(Registry.LocalMachine, Path.Combine(EntryPointsRootPath, VideosEPID), false))
             {
                 this.ShowInVideos = (bool)localMachineVideos.GetAttribute("Enabled", "True");
                 this.ShowInVideosCurrent = this.ShowInVideos;
@@ -266,7 +266,7 @@ namespace MacroTube.View
                 {
                     try
                     {
-                        using (RegistryKey entryPoints = LocalMachineRegistryWriter.GetKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Media Center\Extensibility\Entry Points"))
+                        using (RegistryKey entryPoints = LocalMachineRegistryWriter.GetKey(EntryPointsRootPath))
                         {
                             key = entryPoints.OpenSubKey(VideosEPID, true);
                             try

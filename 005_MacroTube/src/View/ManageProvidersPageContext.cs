@@ -107,14 +107,14 @@ namespace MacroTube.View
             {
                 try
                 {
-                    MacroTube.MacroTubeWebService.MacroTubeService macroTubeService = new MacroTube.MacroTubeWebService.MacroTubeService();
-                    MacroTube.MacroTubeWebService.Provider[] providerList = macroTubeService.GetProviderList();
+                    MacroTubeWebService.MacroTubeService macroTubeService = new MacroTubeWebService.MacroTubeService();
+                    MacroTubeWebService.Provider[] providerList = macroTubeService.GetProviderList();
 
                     // A null reply leaves the current list untouched; a thrown exception goes
                     // unhandled here, after the busy pop.
                     if (null != providerList)
                     {
-                        List<MacroTube.MacroTubeWebService.Provider> providers = new List<MacroTube.MacroTubeWebService.Provider>(providerList);
+                        List<MacroTubeWebService.Provider> providers = new List<MacroTubeWebService.Provider>(providerList);
 
                         // The list is bound to the UI, so every change to it is made on the
                         // application thread.
@@ -125,8 +125,8 @@ namespace MacroTube.View
                             {
                                 // The lambda reads index while the loop is running, which is safe
                                 // only because Find completes before index changes.
-                                MacroTube.MacroTubeWebService.Provider remoteProvider = providers.Find(
-                                    delegate(MacroTube.MacroTubeWebService.Provider item)
+                                MacroTubeWebService.Provider remoteProvider = providers.Find(
+                                    delegate(MacroTubeWebService.Provider item)
                                     {
                                         // Remote provider exists
                                         return (String.Compare(item.ID, AvailableProviders[index].ID, StringComparison.InvariantCultureIgnoreCase) == 0);
@@ -147,7 +147,7 @@ namespace MacroTube.View
                             }
 
                             // Add new providers
-                            foreach (MacroTube.MacroTubeWebService.Provider provider in providers)
+                            foreach (MacroTubeWebService.Provider provider in providers)
                             {
                                 VideoServiceReference existingProvider = AvailableProviders.Find(
                                     delegate(VideoServiceReference item)

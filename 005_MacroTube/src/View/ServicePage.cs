@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Dalrania;
 using Dalrania.MediaCenter.UI;
+using MacroTube.Model;
 using Microsoft.MediaCenter.UI;
 
 namespace MacroTube.View
@@ -11,7 +12,7 @@ namespace MacroTube.View
     {
         // FIELDS
 
-        private MacroTube.Model.VideoService _service;
+        private VideoService _service;
 
         private readonly Choice _categoryChoice;
         private EditableText _searchText;
@@ -34,7 +35,7 @@ namespace MacroTube.View
         /// This holds the VideoList instances already shown and is exposed to markup through
         /// RepeaterFudge.
         /// </summary>
-        private readonly ListDataSet _repeaterFudge = new ListDataSet(new List<MacroTube.Model.VideoList>());
+        private readonly ListDataSet _repeaterFudge = new ListDataSet(new List<VideoList>());
 
         /// <summary>
         /// Both start at -1, so the first chosen index of 0 or more counts as a forward jump. The
@@ -110,7 +111,7 @@ namespace MacroTube.View
             get { return _repeaterFudge; }
         }
 
-        public MacroTube.Model.VideoService Service
+        public VideoService Service
         {
             get
             {
@@ -171,7 +172,7 @@ namespace MacroTube.View
             get { return _sortOrderChoice; }
         }
 
-        public MacroTube.Model.VideoList Videos
+        public VideoList Videos
         {
             get { return VideosKey[this]; }
             set { VideosKey[this] = value; }
@@ -179,7 +180,7 @@ namespace MacroTube.View
         /// <summary>
         /// The list is kept per instance under this key, with null as the default.
         /// </summary>
-        private static readonly PropertyKey<MacroTube.Model.VideoList> VideosKey = new PropertyKey<MacroTube.Model.VideoList>("Videos", null);
+        private static readonly PropertyKey<VideoList> VideosKey = new PropertyKey<VideoList>("Videos", null);
 
         // METHODS
 
@@ -220,7 +221,7 @@ namespace MacroTube.View
 
                 }
 
-                MacroTube.Model.VideoList newList = Service.GetVideoList((MacroTube.Model.VideoServiceCategory)CategoryChoice.Chosen, (MacroTube.Model.VideoServiceSortOrder)SortOrderChoice.Chosen);
+                VideoList newList = Service.GetVideoList((VideoServiceCategory)CategoryChoice.Chosen, (VideoServiceSortOrder)SortOrderChoice.Chosen);
 
                 // GetVideoList may hand back the same instance for the same category and sort
                 // order. The reference check keeps a list that is already shown from having its
@@ -252,11 +253,11 @@ namespace MacroTube.View
             OnScreenKeyboardContext searchContext = new OnScreenKeyboardContext();
             searchContext.Text = SearchText;
             // Only the "OnSubmit" notification from the keyboard context is handled.
-            searchContext.PropertyChanged += Search_context_PropertyChanged;
+            searchContext.PropertyChanged += SearchContext_PropertyChanged;
             searchContext.Show();
         }
 
-        private void Search_context_PropertyChanged(IPropertyObject sender, string property)
+        private void SearchContext_PropertyChanged(IPropertyObject sender, string property)
         {
             switch (property)
             {
@@ -267,7 +268,7 @@ namespace MacroTube.View
                         Debug("SEARCH TEXT: {0}", SearchText.Value);
                         // The search text becomes both parts of the new category, the second
                         // prefixed with "search: ".
-                        Service.Categories.Add(new MacroTube.Model.VideoServiceCategory(SearchText.Value, "search: " + SearchText.Value, true));
+                        Service.Categories.Add(new VideoServiceCategory(SearchText.Value, "search: " + SearchText.Value, true));
                         // OnSearched always reads false, so markup can respond only to this change
                         // notification. The notification is raised on the application thread 150
                         // ms after the new category is added.

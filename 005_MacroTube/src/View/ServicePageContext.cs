@@ -72,7 +72,7 @@ namespace MacroTube.View
 		[MarkupVisible]
 		private IList VideoLists
 		{
-			get { return _repeaterFudge; }
+			get { return _videoLists; }
 		}
 
 		public VideoService Service
@@ -306,7 +306,7 @@ namespace MacroTube.View
 
 		private object _showAnimation;
 
-		private readonly ListDataSet _repeaterFudge = new ListDataSet(new List<VideoList>());
+		private readonly ListDataSet _videoLists = new ListDataSet(new List<VideoList>());
 		#endregion
 	}
 }
