@@ -11,7 +11,7 @@ namespace Dalrania
 
         public Coercible(Object value)
         { this._value = value; }
-        public Boolean IsUndefinded
+        public Boolean IsUndefined
         { get { return ReferenceEquals(this, Undefined) || this._value == Undefined; } }
         public object Value
         { get { return this._value; } set { this._value = value; } }

@@ -239,10 +239,10 @@ namespace Dalrania.Text
         private static string UnicodeDecode(String encoded)
         {
             var result = encoded;
-            var mc = UnicodeDecoder.Matches(encoded);
-            for (int i = 0; i < mc.Count; i++)
+            var matches = UnicodeDecoder.Matches(encoded);
+            for (int i = 0; i < matches.Count; i++)
             {
-                result = result.Replace(mc[i].Groups[0].Value, ((char)int.Parse(mc[i].Groups[1].Value, NumberStyles.HexNumber)).ToString());
+                result = result.Replace(matches[i].Groups[0].Value, ((char)int.Parse(matches[i].Groups[1].Value, NumberStyles.HexNumber)).ToString());
             }
             return result;
         }
