@@ -6,19 +6,19 @@ namespace Dalrania.MediaCenter.UI {
 		protected override string Transform(object value) {
 			// Null yields an empty string without the base transform.
 			if (value == null) return string.Empty;
-			string s = string.Empty;
+			string text = string.Empty;
 			// Label wins over Description when an object offers both.
 			ILabelled labelled = value as ILabelled;
 			if (labelled != null) {
-				s = labelled.Label;
+				text = labelled.Label;
 			} else if (value is IModelItem) {
-				s = (value as IModelItem).Description;
+				text = (value as IModelItem).Description;
 			} else if (value is string) {
-				s = value as string;
+				text = value as string;
 			} else {
-				s = value.ToString();
+				text = value.ToString();
 			}
-			return base.Transform(s);
+			return base.Transform(text);
 		}
 
 	}

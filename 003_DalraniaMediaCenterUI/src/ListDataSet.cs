@@ -286,10 +286,10 @@ namespace Dalrania.MediaCenter.UI
     public bool RemoveIfPresent(T item)
     {
       // Removes only the first occurrence. Returns false when the item is absent.
-      int i = IndexOf(item);
-      if (i != -1)
+      int index = IndexOf(item);
+      if (index != -1)
       {
-        RemoveAt(i);
+        RemoveAt(index);
         return true;
       }
 

@@ -30,13 +30,13 @@ namespace Dalrania.MediaCenter.UI
 			ResourcePath = resourcePath;
 			
 			foreach(TranslatableLanguage language in Enum.GetValues(typeof(TranslatableLanguage)))
-			{	LocalizationLanguage lc = new LocalizationLanguage(language);
+			{	LocalizationLanguage localizationLanguage = new LocalizationLanguage(language);
 				// If baseLanguage is not among the enum values, BaseLanguage and Language stay
 				// null and every call below fails.
 				if(language == baseLanguage)
-					_baseLanguage = lc;
-				_languages.Add(lc);
-				lc.PropertyChanged += new PropertyChangedEventHandler(LocalizationLanguage_PropertyChanged);
+					_baseLanguage = localizationLanguage;
+				_languages.Add(localizationLanguage);
+				localizationLanguage.PropertyChanged += new PropertyChangedEventHandler(LocalizationLanguage_PropertyChanged);
 			}
 			// Sorted through LocalizationLanguage's IComparable, so languages appear in
 			// English-name order.
@@ -85,9 +85,9 @@ namespace Dalrania.MediaCenter.UI
 		}
 		
 		public LocalizationLanguage LookupLanguage(TranslatableLanguage language)
-		{	foreach(LocalizationLanguage lc in Languages)
-			{	if(lc.Language == language)
-					return lc;
+		{	foreach(LocalizationLanguage candidate in Languages)
+			{	if(candidate.Language == language)
+					return candidate;
 			}
 			return null;
 		}
