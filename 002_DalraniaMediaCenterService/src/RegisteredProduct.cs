@@ -7,6 +7,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 
 namespace Dalrania.MediaCenter.Service
 {
@@ -549,7 +550,7 @@ namespace Dalrania.MediaCenter.Service
                 // where a reboot is needed during this operation, there is no way to tell 
                 // BUT since the messagebox says that Windows has to be rebooted, it must not 
                 // matter, since the machine will have to be rebooted either way.
-                String StdOut, StdError;
+                String stdOut, stdError;
 
                 if (Shell.ExecuteConsoleCommand(
                     "msiexec.exe",
@@ -557,8 +558,8 @@ namespace Dalrania.MediaCenter.Service
                         "/quiet /log \"{0}\" /i \"{1}\"",
                         logTempFile,
                         GetDownloadFilename()),
-                    out StdOut,
-                    out StdError) == 0)
+                    out stdOut,
+                    out stdError) == 0)
                 {
                     // Refresh all the product information since we have changed details about 
                     // the client with this install.
@@ -572,7 +573,7 @@ namespace Dalrania.MediaCenter.Service
                 else
                 {
                     // Used to format the output log file.
-                    StringBuilder LogContents = new StringBuilder();
+                    StringBuilder logContents = new StringBuilder();
                     try
                     {
                         if (File.Exists(logTempFile))
@@ -580,7 +581,7 @@ namespace Dalrania.MediaCenter.Service
                             // Read the log file.
                             using (StreamReader sr = new StreamReader(logTempFile))
                             {
-                                LogContents.Append(sr.ReadToEnd());
+                                logContents.Append(sr.ReadToEnd());
                             }
                         }
                     }
@@ -594,9 +595,9 @@ namespace Dalrania.MediaCenter.Service
                             UpgradeVersion,
                             GetDownloadFilename(),
                             logTempFile,
-                            Format.Indent(Format.RemoveTrailingWhitespace(StdOut), 2),
-                            Format.Indent(Format.RemoveTrailingWhitespace(StdError), 2),
-                            Format.Indent(Format.RemoveTrailingWhitespace(LogContents.ToString()), 2)),
+                            Format.Indent(Format.RemoveTrailingWhitespace(stdOut), 2),
+                            Format.Indent(Format.RemoveTrailingWhitespace(stdError), 2),
+                            Format.Indent(Format.RemoveTrailingWhitespace(logContents.ToString()), 2)),
                         EventLogEntryType.Error);
                 }
             }
@@ -637,17 +638,17 @@ namespace Dalrania.MediaCenter.Service
 
         internal void QueueCheckForUpgrade()
         {
-            System.Threading.ThreadPool.QueueUserWorkItem(delegate { CheckForUpgrade(); });
+            ThreadPool.QueueUserWorkItem(delegate { CheckForUpgrade(); });
         }
 
         internal void QueueDownloadUpgrade()
         {
-            System.Threading.ThreadPool.QueueUserWorkItem(delegate { DownloadUpgrade(); });
+            ThreadPool.QueueUserWorkItem(delegate { DownloadUpgrade(); });
         }
 
         internal void QueueInstallUpgrade()
         {
-            System.Threading.ThreadPool.QueueUserWorkItem(delegate { InstallUpgrade(); });
+            ThreadPool.QueueUserWorkItem(delegate { InstallUpgrade(); });
         }
 
         internal void SetUpgradeVersion(Version upgradeVersion, byte[] upgradeSignature)

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using System.Runtime.Remoting;
 using System.Text;
 using System.Threading;
 
@@ -373,10 +374,10 @@ namespace Dalrania.MediaCenter.Service
                 LoadConfiguration();
                 // Hourly, so a download follows its check and an install falls in the night hours.
                 CheckTimer = new Timer(CheckTimerCallback, null, TimeSpan.Zero, TimeSpan.FromHours(1));
-                System.Runtime.Remoting.RemotingConfiguration.RegisterWellKnownServiceType(
+                RemotingConfiguration.RegisterWellKnownServiceType(
                     typeof(RegisteredProductsServer),
                     "RegisteredProducts",
-                    System.Runtime.Remoting.WellKnownObjectMode.SingleCall);
+                    WellKnownObjectMode.SingleCall);
                 Service.Log("Registered product server started.");
             }
             catch (Exception ex)
