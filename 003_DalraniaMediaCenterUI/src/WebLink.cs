@@ -1,3 +1,5 @@
+using Microsoft.MediaCenter;
+using Microsoft.MediaCenter.Hosting;
 using Microsoft.MediaCenter.UI;
 using Dalrania.Collections;
 using Dalrania.MediaCenter;
@@ -34,7 +36,7 @@ namespace Dalrania.MediaCenter.UI
     {
       // Navigation is requested before base.OnInvoked, so Invoked handlers run after the page
       // change has been asked for.
-      Microsoft.MediaCenter.Hosting.AddInHost.Current.MediaCenterEnvironment.NavigateToPage(Microsoft.MediaCenter.PageId.ExtensibilityUrl, this.Url);
+      AddInHost.Current.MediaCenterEnvironment.NavigateToPage(PageId.ExtensibilityUrl, this.Url);
       base.OnInvoked();
     }
 
