@@ -1,12 +1,14 @@
 using System;
 
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 
 using System.Net;
 using System.Threading;
 
 using System.Text.RegularExpressions;
+using Dalrania;
 
 namespace MacroTube.Model
 {
@@ -83,7 +85,7 @@ namespace MacroTube.Model
             Process process = new Process();
             ProcessStartInfo startInfo = new ProcessStartInfo(FFMPEGPath, String.Format(@"-i - -y -sameq -f dvd ""{0}""", output));
 
-            Dalrania.Log.Emit("Command Line: " + startInfo.FileName + " " + startInfo.Arguments);
+            Log.Emit("Command Line: " + startInfo.FileName + " " + startInfo.Arguments);
             
             startInfo.CreateNoWindow = true;
             startInfo.RedirectStandardError = true;
@@ -96,7 +98,7 @@ namespace MacroTube.Model
 
             process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs args)
             {
-                Dalrania.Log.Emit("Error Data: {0}", args.Data);
+                Log.Emit("Error Data: {0}", args.Data);
 
                 if (args.Data == null)
                     return;
@@ -105,14 +107,14 @@ namespace MacroTube.Model
                 {
                     try
                     {
-                        _progressTime = TimeSpan.FromSeconds(Double.Parse(ProgressRegex.Replace(args.Data, "$2"), System.Globalization.CultureInfo.InvariantCulture));
+                        _progressTime = TimeSpan.FromSeconds(Double.Parse(ProgressRegex.Replace(args.Data, "$2"), CultureInfo.InvariantCulture));
 
                         if (Progressed != null)
                             Progressed(this, EventArgs.Empty);
                     }
                     catch (Exception e)
                     {
-                        Dalrania.Log.Emit("Error parsing progress", e);
+                        Log.Emit("Error parsing progress", e);
                     }
                 }
                 else if (DurationRegex.IsMatch(args.Data))
@@ -120,11 +122,11 @@ namespace MacroTube.Model
                     try
                     {
                         _duration = TimeSpan.Parse(DurationRegex.Replace(args.Data, "$1"));
-                        Dalrania.Log.Emit("Duration: {0}", Duration);
+                        Log.Emit("Duration: {0}", Duration);
                     }
                     catch (Exception e)
                     {
-                        Dalrania.Log.Emit("Error parsing progress", e);
+                        Log.Emit("Error parsing progress", e);
                     }
                 }
 
@@ -134,7 +136,7 @@ namespace MacroTube.Model
 
             process.Exited += delegate(object sender, EventArgs args)
             {
-                Dalrania.Log.Emit("--- PROCESS EXITTED ---");
+                Log.Emit("--- PROCESS EXITTED ---");
                 if (process.ExitCode == 0)
                 {
                     if (Completed != null)
@@ -148,11 +150,11 @@ namespace MacroTube.Model
             };
 
             process.StartInfo = startInfo;
-            Dalrania.Log.Emit("Starting transcoder...");
+            Log.Emit("Starting transcoder...");
             process.Start();
             process.PriorityClass = ProcessPriorityClass.BelowNormal;
             process.BeginErrorReadLine();
-            Dalrania.Log.Emit("Transcoder started.");
+            Log.Emit("Transcoder started.");
 
             Thread thread = new Thread(
                 new ThreadStart(delegate()
@@ -161,14 +163,14 @@ namespace MacroTube.Model
 
                     try
                     {                                                
-                        Dalrania.Log.Emit("OPENNING: {0}", SourceUrl);
+                        Log.Emit("OPENNING: {0}", SourceUrl);
 
                         using (Stream source = client.OpenRead(SourceUrl))
                         {
                             
                             foreach (string key in client.ResponseHeaders.Keys)
                             {
-                                Dalrania.Log.Emit(String.Format("RESPONSE HEADER: {0}: {1}", key, client.ResponseHeaders[key]));
+                                Log.Emit(String.Format("RESPONSE HEADER: {0}: {1}", key, client.ResponseHeaders[key]));
                             }
 
                             // Copy buffers
@@ -180,7 +182,7 @@ namespace MacroTube.Model
                                 process.StandardInput.BaseStream.Flush();
                             }
 
-                            Dalrania.Log.Emit("--- DOWNLOAD COMPLETE ---");
+                            Log.Emit("--- DOWNLOAD COMPLETE ---");
                         }
 
                         process.StandardInput.Close();
@@ -190,7 +192,7 @@ namespace MacroTube.Model
                     }
                     catch (Exception e)
                     {
-                        Dalrania.Log.Emit("Error Transcoding", e);
+                        Log.Emit("Error Transcoding", e);
 
                         // The transcoder would wait for the rest of its input: stop it, and its
                         // nonzero exit raises Errored.
@@ -205,7 +207,7 @@ namespace MacroTube.Model
                         }
                     }
 
-                    Dalrania.Log.Emit("--- THREAD COMPLETE ---");
+                    Log.Emit("--- THREAD COMPLETE ---");
                 })
             );
 

@@ -1,4 +1,5 @@
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -12,6 +13,7 @@ using System.Text.RegularExpressions;
 
 using Dalrania;
 using Dalrania.MediaCenter.UI;
+using Microsoft.CSharp;
 
 namespace MacroTube.Model
 {
@@ -304,9 +306,9 @@ namespace MacroTube.Model
                             String source = (node as XmlElement).InnerText;
 
                             // Compile
-                            Microsoft.CSharp.CSharpCodeProvider codeProvider = new Microsoft.CSharp.CSharpCodeProvider();
-                            System.CodeDom.Compiler.ICodeCompiler compiler = codeProvider.CreateCompiler();
-                            System.CodeDom.Compiler.CompilerParameters compilerParams = new System.CodeDom.Compiler.CompilerParameters();
+                            CSharpCodeProvider codeProvider = new CSharpCodeProvider();
+                            ICodeCompiler compiler = codeProvider.CreateCompiler();
+                            CompilerParameters compilerParams = new CompilerParameters();
                             compilerParams.CompilerOptions += " /define:DEBUG;TRACE";
                             compilerParams.ReferencedAssemblies.Add("System.dll");
                             compilerParams.ReferencedAssemblies.Add("System.Web.dll");
@@ -315,7 +317,7 @@ namespace MacroTube.Model
                             compilerParams.ReferencedAssemblies.Add(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
                             compilerParams.GenerateInMemory = true;
-                            System.CodeDom.Compiler.CompilerResults compilerResults = compiler.CompileAssemblyFromSource(compilerParams, source);
+                            CompilerResults compilerResults = compiler.CompileAssemblyFromSource(compilerParams, source);
 
                             // Add new instance to provider repository
                             if (compilerResults.Errors.HasErrors)
