@@ -482,7 +482,7 @@ namespace Dalrania.MediaCenter.UI
     }
     #endregion
 
-    #region ITypedList Interfaces
+    #region IList<T> Interfaces
     int IList<T>.IndexOf(T item)
     {
       return IndexOf(item);
@@ -560,7 +560,7 @@ namespace Dalrania.MediaCenter.UI
     IEnumerator<T> IEnumerable<T>.GetEnumerator()
     {
       // Wraps the untyped enumerator of InnerList so it yields items as T.
-      return new TypedEnumerator<T>(((CollectionBase)InnerList).GetEnumerator());
+      return new TypedEnumerator<T>(InnerList.GetEnumerator());
     }
 
     IEnumerator IEnumerable.GetEnumerator()
@@ -569,7 +569,7 @@ namespace Dalrania.MediaCenter.UI
     }
     #endregion
 
-    #region IPropertyStore  Members
+    #region IPropertyStore Members
     object IPropertyStore.this[object key]
     {
       get
