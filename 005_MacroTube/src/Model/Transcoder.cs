@@ -80,10 +80,8 @@ namespace MacroTube.Model
 
         public void Start()
         {
-            string output = OutputPath;
-
             Process process = new Process();
-            ProcessStartInfo startInfo = new ProcessStartInfo(FFMPEGPath, String.Format(@"-i - -y -sameq -f dvd ""{0}""", output));
+            ProcessStartInfo startInfo = new ProcessStartInfo(FFMPEGPath, String.Format(@"-i - -y -sameq -f dvd ""{0}""", OutputPath));
 
             Log.Emit("Command Line: " + startInfo.FileName + " " + startInfo.Arguments);
             
